@@ -1,0 +1,15 @@
+namespace Win32API.Headers
+{
+    public enum SHARE_ACCESS
+    {
+        ACCESS_READ = 0x01,
+        ACCESS_WRITE = 0x02,
+        ACCESS_CREATE = 0x04,
+        ACCESS_EXEC = 0x08,
+        ACCESS_DELETE = 0x10,
+        ACCESS_ATRIB = 0x20,
+        ACCESS_PERM = 0x40,
+        ACCESS_GROUP = 0x8000,
+        ACCESS_ALL = ACCESS_READ + ACCESS_WRITE + ACCESS_CREATE + ACCESS_EXEC + ACCESS_DELETE + ACCESS_ATRIB + ACCESS_PERM,
+    }
+}

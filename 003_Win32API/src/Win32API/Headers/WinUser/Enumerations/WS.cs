@@ -1,0 +1,49 @@
+using System;
+
+namespace Win32API.Headers.WinUser.Enumerations
+{
+    [Flags]
+    public enum WS : uint
+    {
+        // Borders
+        WS_BORDER = 0x00800000,
+        WS_DLGFRAME = 0x00400000,
+
+        // Misc.
+        WS_POPUP = 0x80000000u,
+        WS_CAPTION = WS_BORDER | WS_DLGFRAME,
+        WS_CHILD = 0x40000000,
+        WS_CLIPCHILDREN = 0x02000000,
+        WS_CLIPSIBLINGS = 0x04000000,
+        WS_DISABLED = 0x08000000,
+        WS_VISIBLE = 0x10000000,
+        WS_EX_ACCEPTFILES = 0x00000010,
+        WS_EX_DLGMODALFRAME = 0x00000001,
+        WS_EX_NOPARENTNOTIFY = 0x00000004,
+        WS_EX_TOPMOST = 0x00000008,
+        WS_EX_TRANSPARENT = 0x00000020,
+        WS_EX_TOOLWINDOW = 0x00000080,
+        WS_GROUP = 0x00020000,
+        WS_HSCROLL = 0x00100000,
+        WS_MAXIMIZE = 0x01000000,
+        WS_MAXIMIZEBOX = 0x00010000,
+        WS_MINIMIZE = 0x20000000,
+        WS_MINIMIZEBOX = 0x00020000, // WS_GROUP
+        WS_OVERLAPPED = 0x00000000,
+        WS_SYSMENU = 0x00080000,
+        WS_THICKFRAME = 0x00040000,
+
+        // Used to draw raised and sunken edges.
+        WS_EX_WINDOWEDGE = 0x00000100,
+        WS_EX_CLIENTEDGE = 0x00000200,
+        WS_EX_CONTROLPARENT = 0x00010000,
+        WS_EX_STATICEDGE = 0x00020000,
+
+        // Taskbar button.
+        WS_EX_APPWINDOW = 0x00040000,
+
+        // Combinations
+        WS_EX_PALETTEWINDOW = WS_EX_WINDOWEDGE | WS_EX_TOOLWINDOW | WS_EX_TOPMOST,
+        WS_EX_OVERLAPPEDWINDOW = WS_EX_CLIENTEDGE | WS_EX_WINDOWEDGE,
+    }
+}

@@ -1,0 +1,158 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.Serialization.Json;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+using SkinInterfaces;
+
+namespace SharedLib.ViewModels
+{
+    public class DialogSelectOfTypeViewModelBase<TItemType, TView> : SelectViewModelBaseOfType<TItemType, TView>
+        where TView : SharedLib.Views.IClosableView
+    {
+        private string              title;
+        private string              iconResource;
+        private SimpleCommand<
+            object,
+            object>                 acceptCommand;
+        private SimpleCommand<
+            object,
+            object>                 cancelCommand;
+        
+        public DialogSelectOfTypeViewModelBase(TView view) : base(view)
+        {
+            Title = string.Empty;
+            view.ResizeMode = ResizeMode.NoResize;
+            view.ShowActivated = true;
+            view.MinWidth = 250;
+            view.MaxWidth = 800;
+            view.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            var appWindow =  Application.Current?.MainWindow;
+            view.Owner = appWindow;
+            view.Closing += OnViewClosing;
+            view.Closed += OnViewClosed;
+            view.Loaded += OnViewLoaded;
+        }
+
+        [IgnorePropertyModification]
+        public SimpleCommand<object, object> AcceptCommand
+        {
+            get
+            {
+                if(acceptCommand == null)
+                {
+                    acceptCommand = new SimpleCommand<object, object>(OnCanAcceptCommand, OnAcceptCommand);
+                }
+                return acceptCommand;
+            }
+        }
+		[IgnorePropertyModification]
+		public SimpleCommand<object, object> CancelCommand
+		{
+			get
+			{
+				if (cancelCommand == null)
+				{
+					cancelCommand = new SimpleCommand<object, object>(OnCanCancelCommand, OnCancelCommand);
+				}
+				return cancelCommand;
+			}
+		}
+        public string Title
+        {
+            get => title; set { SetProperty(ref title, value); }
+        }
+        public string IconResource
+        {
+            get => iconResource; protected set { SetProperty(ref iconResource, value); }
+        }
+        public Window Owner
+        {
+            get => ViewCore.Owner;
+            set
+            {
+                ViewCore.Owner = value;
+            }
+        }
+        public virtual void Close()
+        {
+            ViewCore.Close();
+        }
+        public virtual bool? ShowDialog()
+        {
+            return ViewCore.ShowDialog();
+        }
+        public virtual void Hide()
+        {
+            ViewCore.Hide();
+        }
+        public void Show()
+        {
+            ViewCore.Show();
+        }
+        protected virtual bool OnCanCancelCommand(object parameter)
+        {
+            return true;
+        }
+        protected virtual void OnCancelCommand(object parameter)
+        {
+            ViewCore.DialogResult = false;
+            ViewCore.Close();
+        }
+        protected virtual bool OnCanAcceptCommand(object parameter)
+        {
+            return IsValid;
+        }
+        protected virtual void OnAcceptCommand(object parameter)
+        {
+            ViewCore.DialogResult = true;
+            ViewCore.Close();
+        }
+        protected override void OnResetCommands()
+        {
+            base.OnResetCommands();
+            CancelCommand?.RaiseCanExecuteChanged();
+            AcceptCommand?.RaiseCanExecuteChanged();
+        }
+        protected virtual void OnViewLoaded(object sender, RoutedEventArgs e)
+        {
+
+        }
+        protected virtual void OnViewClosing(object sender, CancelEventArgs e)
+        {
+        }
+        protected virtual void OnViewClosed(object sender, EventArgs e)
+        {
+        }
+        protected virtual void OnReposition()
+        {
+            if(ViewCore.WindowStartupLocation == WindowStartupLocation.CenterOwner)
+            {
+                var o = ViewCore.Owner;
+
+                if(o != null)
+                {
+                    if(o.WindowState == WindowState.Maximized)
+                    {
+                        var screenWidth = SystemParameters.PrimaryScreenWidth;
+                        var screenHeight = SystemParameters.PrimaryScreenHeight;
+                        var w = ViewCore.Width;
+                        var h = ViewCore.Height;
+
+                        ViewCore.Left = screenWidth / 2 - w / 2;
+                        ViewCore.Top = screenHeight / 2 - h / 2;
+                    }
+                    else
+                    {
+                        ViewCore.Left = o.Left + (o.Width - ViewCore.ActualWidth) / 2;
+                        ViewCore.Top = o.Top + (o.Height - ViewCore.ActualHeight) / 2;
+                    }
+                }
+
+            }
+
+        }
+    }
+}
