@@ -2,6 +2,7 @@ namespace Win32API.Headers.Shell32.Enumerations
 {
     public enum KF_FLAG : uint
     {
+        KF_FLAG_DEFAULT = 0,
         KF_FLAG_SIMPLE_IDLIST = 256,
         KF_FLAG_NOT_PARENT_RELATIVE = 512,
         KF_FLAG_DEFAULT_PATH = 1024,
