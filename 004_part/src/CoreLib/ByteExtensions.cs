@@ -15,5 +15,23 @@ namespace CoreLib
                 builder.Append(b.ToString(format));
             return builder.ToString();
         }
+
+        /// <summary>
+        /// Compares the contents of two arrays.
+        /// </summary>
+        public static unsafe bool UnSafeEquals(this byte[] first, byte[] second)
+        {
+            if (first == second)
+                return true;
+            if (first == null || second == null || first.Length != second.Length)
+                return false;
+            fixed (byte* a = first, b = second)
+            {
+                for (var i = 0; i < first.Length; i++)
+                    if (a[i] != b[i])
+                        return false;
+            }
+            return true;
+        }
     }
 }

@@ -16,7 +16,7 @@ namespace SharedLib.Dispatcher
 	{
 		public ProxyDispatcher (MessageDispatcherBase parent, int destId)
 		{
-			this.ThrowDispatcherNull (parent);
+			parent.ThrowDispatcherNull ();
 			this.DestinationId = destId;
 			this.ParentDispatcher = parent;
 			this.ParentDispatcher.ConnectionStateChanged += this.OnParentDispatcherConnectionStateChanged;
