@@ -184,6 +184,8 @@ namespace SharedLib.Dispatcher
 			case OperationState.NotAvailable:
 			case OperationState.InvalidParams:
 			case OperationState.Failed:
+			case OperationState.Cancelled:
+			case OperationState.Timeout:
 				IsFailed = ((int)state == (int)OperationState.Failed || (int)state == (int)OperationState.InvalidParams);
 				IsStarted = false;
 				SetAllHandles ();
@@ -201,6 +203,7 @@ namespace SharedLib.Dispatcher
 			case CommandStates.InvalidParams:
 			case CommandStates.NotRecognized:
 			case CommandStates.NotSupported:
+			case CommandStates.Failed:
 				SetAllHandles ();
 				break;
 			}

@@ -661,7 +661,7 @@ namespace SharedLib.Dispatcher
 							}
 							else
 							{
-								reqCmd.Operation.RaiseStateUpdate(opState, cmd.ParamsArray[1] as Object[]);
+								reqCmd.Operation.RaiseStateUpdate(opState, cmd.ParamsArray[1] as Object[] ?? new[] { cmd.ParamsArray[1] });
 							}
 						}
 					}
