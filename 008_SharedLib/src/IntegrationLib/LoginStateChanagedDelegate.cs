@@ -1,0 +1,4 @@
+namespace IntegrationLib
+{
+    public delegate void LoginStateChanagedDelegate(object sender, Client.UserEventArgs args);
+}
