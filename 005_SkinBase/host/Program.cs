@@ -3,7 +3,6 @@ using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Windows;
-using System.Windows.Interop;
 using Client;
 using SkinInterfaces;
 using SkinLib;
@@ -40,10 +39,9 @@ namespace SkinHost
                     controlBox.SendToBackgroundButton.Click += (s, e) => window.Topmost = controlBox.SendToBackgroundButton.IsChecked != true;
                     controlBox.DragThumb.DragDelta += (s, e) => { window.Left += e.HorizontalChange; window.Top += e.VerticalChange; };
                 }
-                ComponentTypes place = component is ICustomComponent custom ? custom.Type : ComponentTypes.TaskBar;
-                (place == ComponentTypes.Page ? mainWindow.DesktopPanel : mainWindow.ForegroundPanel).Items.Add(component);
+                bool page = component is ICustomComponent custom && custom.Type == ComponentTypes.Page;
+                (page ? mainWindow.DesktopPanel : mainWindow.ForegroundPanel).Items.Add(component);
             }
-            client.MainWindowHandle = new WindowInteropHelper(window).EnsureHandle();
             application.Run(window);
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.Resources;
 using IntegrationLib;
@@ -34,16 +35,23 @@ namespace Client
         public event EventHandler<UserEventArgs> LoginStateChange;
 
         /// <summary>
-        /// Raised after the current activity changed.
+        /// Raised each time the current activity is set.
         /// </summary>
         public event EventHandler<ClientActivityEventArgs> ActivityChange;
 
         public SkinHandler SkinHandler { get; private set; }
 
         /// <summary>
-        /// Handle of the client's main window, the owner of notification windows.
+        /// Gets the handle of the client's main window, the owner of notification windows.
         /// </summary>
-        public IntPtr MainWindowHandle { get; set; }
+        public IntPtr MainWindowHandle
+        {
+            get
+            {
+                using (Process process = Process.GetCurrentProcess())
+                    return process.MainWindowHandle;
+            }
+        }
 
         public LoginState LoginState
         {
@@ -72,16 +80,13 @@ namespace Client
         }
 
         /// <summary>
-        /// Sets what the client is doing now and raises ActivityChange.
+        /// Sets what the client is doing now and raises ActivityChange, also for the same activity again (a second
+        /// login runs through the same activities, and the login box clears its text on each login).
         /// </summary>
         public void SetActivity(StartupModuleActivity current)
         {
             lock (stateLock)
-            {
-                if (activity == current)
-                    return;
                 activity = current;
-            }
             ActivityChange?.Invoke(this, new ClientActivityEventArgs(current));
         }
 
@@ -99,9 +104,11 @@ namespace Client
         /// <summary>
         /// Creates the model of a notification window showing the message.
         /// </summary>
-        public INotifyWindowViewModel CreateNotificationModel(string message, WindowShowParams showParams)
+        public INotifyWindowViewModel CreateNotificationModel(string message, WindowShowParams parameters)
         {
-            return new NotifyWindowViewModel(message, showParams);
+            if (parameters == null)
+                throw new ArgumentNullException("parameters");
+            return new NotifyWindowViewModel(message, parameters);
         }
     }
 }
