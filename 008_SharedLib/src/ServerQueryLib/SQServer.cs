@@ -44,7 +44,7 @@ namespace ServerQueryLib
         private int maximumPlayers;
         private int minimumPlayers;
         private int privateClients;
-        private int responseTimeout;
+        private int responseTimeout = 1000;
         private bool isDedicated;
         private bool isPasswordProtected;
         private bool isRanked;
@@ -667,7 +667,7 @@ namespace ServerQueryLib
             get
             {
                 if (object.ReferenceEquals(querySocket, null))
-                    querySocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                    querySocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ReceiveTimeout = ResponseTimeout };
                 return querySocket;
             }
         }
@@ -1280,8 +1280,10 @@ namespace ServerQueryLib
 
             while (StartIndex < (Response.Length - 1))
             {
-                if (GetString(ref Response, ref StartIndex) == "" && GetString(ref Response, ref StartIndex) == "")
+                string Key = GetString(ref Response, ref StartIndex), Value = GetString(ref Response, ref StartIndex);
+                if (Key == "" && Value == "")
                     break;
+                this.Responses.Add(Value, Key, null, null);
             }
 
             //  Player Information
@@ -1308,7 +1310,6 @@ namespace ServerQueryLib
                 ObjPlayer.Name = PlayerBuilder.ToString();
                 this.Players.Add(ObjPlayer);
 
-                br.Read();
                 br.Read();
             }
 
@@ -1505,6 +1506,8 @@ namespace ServerQueryLib
                                             QuerySocket.SendTo(CreateRequest(ServerRequestType.ChallaengeResponse, QueryType, Response), ep);
                                             Response = new byte[1];
                                         }
+                                        else
+                                            booQueryTwo = false;
 
                                         break;
                                     case ServerProtocol.GameSpy3:
