@@ -316,7 +316,7 @@ namespace SharedLib.Tasks
             if (Data == null)
                 throw new ArgumentNullException("Data");
             string tFileName = RandomGenerator.RandomString(10, 97, 122);
-            tFileName = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), tFileName + ".bat");
+            tFileName = Path.Combine(Path.GetTempPath(), tFileName + ".bat");
             using (StreamWriter writer = new StreamWriter(tFileName))
             {
                 writer.Write(Data);
@@ -330,7 +330,7 @@ namespace SharedLib.Tasks
             if (Data == null)
                 throw new ArgumentNullException("Data");
             string tFileName = RandomGenerator.RandomString(10, 97, 122);
-            tFileName = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), tFileName + ".vbs");
+            tFileName = Path.Combine(Path.GetTempPath(), tFileName + ".vbs");
             using (StreamWriter writer = new StreamWriter(tFileName))
             {
                 writer.Write(Data);
@@ -344,7 +344,7 @@ namespace SharedLib.Tasks
             if (Data == null)
                 throw new ArgumentNullException("Data");
             string tFileName = RandomGenerator.RandomString(10, 97, 122);
-            tFileName = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), tFileName + ".au3");
+            tFileName = Path.Combine(Path.GetTempPath(), tFileName + ".au3");
             using (StreamWriter writer = new StreamWriter(tFileName))
             {
                 writer.Write(Data);

@@ -1,0 +1,2 @@
+// Namespaces that the code imports and that hold no type of their own.
+namespace SharedLib.ViewModels { }
