@@ -10,20 +10,6 @@ namespace Enterprise.Tests
 {
     public class CoreLibTests
     {
-        /// <summary>Two dispatchers over a loopback connection; the server serves the given parsers.</summary>
-        public static (MessageDispatcher Client, MessageDispatcher Server) DispatcherPair(params ICommandParser[] parsers)
-        {
-            var (clientConnection, serverConnection) = NetLibTests.ConnectedPair();
-            var client = new MessageDispatcher { DefaultTimeout = 10000 };
-            var server = new MessageDispatcher();
-            server.Parsers.AddRange(parsers);
-            client.AttachConnection(clientConnection);
-            server.AttachConnection(serverConnection);
-            clientConnection.Receive();
-            serverConnection.Receive();
-            return (client, server);
-        }
-
         static Process StartSleep(string directory)
         {
             return Process.Start(new ProcessStartInfo("sleep", "30") { UseShellExecute = false, WorkingDirectory = directory });
@@ -42,7 +28,7 @@ namespace Enterprise.Tests
                 var local = process.MainModule;
                 Assert.Equal("sleep", Path.GetFileName(local.FileName));
 
-                var (client, _) = DispatcherPair(new ProcessCommandParser());
+                var (client, _) = DispatcherTests.DispatcherPair(null, null, new ProcessCommandParser());
                 var remote = new RemoteCoreProcess(child);
                 // The library sets the dispatcher of the processes it hands out; its setter is internal.
                 typeof(RemoteCoreProcess).GetProperty("Dispatcher").SetValue(remote, client);

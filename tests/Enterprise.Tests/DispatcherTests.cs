@@ -27,13 +27,13 @@ namespace Enterprise.Tests
             }
         }
 
-        /// <summary>Two dispatchers over a connected pair on 127.0.0.1; the server serves <see cref="SystemParser"/>.</summary>
-        public static (MessageDispatcher Client, MessageDispatcher Server) DispatcherPair(MessageDispatcher client = null, MessageDispatcher server = null)
+        /// <summary>Two dispatchers over a connected pair on 127.0.0.1; the server serves the given parsers, or <see cref="SystemParser"/>.</summary>
+        public static (MessageDispatcher Client, MessageDispatcher Server) DispatcherPair(MessageDispatcher client = null, MessageDispatcher server = null, params ICommandParser[] parsers)
         {
             var (clientConnection, serverConnection) = NetLibTests.ConnectedPair();
-            client = client ?? new MessageDispatcher();
+            client = client ?? new MessageDispatcher { DefaultTimeout = 10000 };
             server = server ?? new MessageDispatcher();
-            server.Parsers.Add(new SystemParser());
+            server.Parsers.AddRange(parsers.Length > 0 ? parsers : new ICommandParser[] { new SystemParser() });
             client.AttachConnection(clientConnection);
             server.AttachConnection(serverConnection);
             clientConnection.Receive();

@@ -50,7 +50,7 @@ namespace Enterprise.Tests
         public void LogMessagesReachTheRemoteLog()
         {
             var service = new LogService();
-            var (client, _) = CoreLibTests.DispatcherPair(service);
+            var (client, _) = DispatcherTests.DispatcherPair(null, null, service);
             var log = new ClientLog(new NTierLogProvider(client));
 
             log.AddError("copy failed", new InvalidOperationException("disk full"), LogCategories.Network);
