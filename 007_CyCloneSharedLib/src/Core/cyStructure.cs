@@ -20,7 +20,7 @@ using CoreLib.ComponentModel;
 namespace CyClone.Core
 {
   [Serializable]
-  public class cyStructure : cyStructureBase
+  public partial class cyStructure : cyStructureBase
   {
     string destination;
     Dictionary<int, SortedList<long, byte[]>> hashTable;

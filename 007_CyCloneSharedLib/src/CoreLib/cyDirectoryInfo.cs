@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Win32API.Modules;
-using SharedLib.File.Aspects;
 using Win32API.Headers.Winbase.Structures;
 using Win32API.Headers.Winbase.Flags.Structures;
-using SharedLib.File.Extensions;
-using SharedLib.File.Flags;
 using SharedLib.Commands;
 using SharedLib.Dispatcher;
 

@@ -56,7 +56,8 @@ namespace CoreLib.Threading
         }
 
         /// <summary>
-        /// Waits up to timeout milliseconds, checking every poll milliseconds, and returns false as soon as the handle is aborted.
+        /// Waits up to timeout milliseconds, checking every poll milliseconds, and returns true as soon as the handle is aborted
+        /// (false when the time passed without an abort).
         /// </summary>
         public static bool AbortWait(int timeout, int poll, IAbortHandle handle)
         {
@@ -64,11 +65,11 @@ namespace CoreLib.Threading
             while (waited < timeout)
             {
                 if (handle != null && handle.IsAborted)
-                    return false;
+                    return true;
                 Thread.Sleep(Math.Min(poll, timeout - waited));
                 waited += poll;
             }
-            return handle == null || !handle.IsAborted;
+            return handle != null && handle.IsAborted;
         }
     }
 

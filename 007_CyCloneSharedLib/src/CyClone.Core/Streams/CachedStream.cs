@@ -244,10 +244,11 @@ namespace CyClone.Streams
 					}
 
 					this.InternalWrite(array, offset, count, position, true);
+					this.Position = e;
 				}
 				else
 				{
-					this.DiscardBuffers(s, e);
+					this.Flush(); //write buffered data first: the write goes straight to the base stream
 					this.Seek(position);
 					BaseStream.Write(array, offset, count);
 					this.Position = e;
@@ -272,6 +273,14 @@ namespace CyClone.Streams
 		{
 			lock (threadLock)
 			{
+				if (offset != 0)
+				{
+					var read = new byte[count];
+					int readCount = this.Read(read, 0, count, position);
+					Buffer.BlockCopy(read, 0, array, offset, readCount);
+					return readCount;
+				}
+
 				int retCount = 0;
 
 				//Read from cached regions if allread available
@@ -346,6 +355,7 @@ namespace CyClone.Streams
 					throw new InternalBufferOverflowException();
 				}
 
+				this.Position = position + retCount;
 				return retCount;
 			}
 		}
@@ -400,6 +410,7 @@ namespace CyClone.Streams
 		{
 			lock (threadLock)
 			{
+				long position = this.Position;
 				//Flush buffer
 				foreach (var item in this.DirtyRegions)
 				{
@@ -425,6 +436,7 @@ namespace CyClone.Streams
 
 				this.DirtyRegions.Clear();
 				this.Buffers.Clear(); //discard buffer
+				this.Position = position;
 
 				if (actual)
 				{
@@ -490,7 +502,7 @@ namespace CyClone.Streams
 		{
 			lock (threadLock)
 			{
-				if (!IsInPosition(position))
+				if (!IsInPosition(position) || !IsCachedPositionValid())
 				{
 					//Seek base stream for real
 					this.Position = BaseStream.Seek(position, origin);
@@ -577,6 +589,8 @@ namespace CyClone.Streams
 				//Step 3: overwrite buffers
 				//Overwrite buffers
 				BufferBlockCopy(outerBuffer, outerStart, outerEnd, new KeyValuePair<long, byte[]>(position, data));
+				if (!write) //data read from the base stream is older than the buffered data
+					this.CopyBuffers(outerBuffer, outerStart, outerEnd, buffers);
 				Buffers.Add(outerStart, outerBuffer);
 			}
 
@@ -918,16 +932,16 @@ namespace CyClone.Streams
 			{
 				if (Overlaps(region.Key, region.Value, startPosition, endPostion))
 				{
-					if ((region.Value >= startPosition) & (region.Key <= endPostion))
+					if ((region.Key >= startPosition) & (region.Value <= endPostion))
 					{
 						DirtyRegions.Remove(region.Key);
 					}
-					else if ((region.Value < startPosition) & (region.Key <= endPostion))
+					else if (region.Key < startPosition)
 					{
 						DirtyRegions.Remove(region.Key);
 						MarkDirty(region.Key, startPosition);
 					}
-					else if ((region.Value >= startPosition) & (region.Key > endPostion))
+					else if (region.Value > endPostion)
 					{
 						DirtyRegions.Remove(region.Key);
 						MarkDirty(endPostion, region.Value);

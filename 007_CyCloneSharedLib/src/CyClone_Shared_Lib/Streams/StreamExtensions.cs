@@ -8,13 +8,13 @@ namespace CyClone.Streams
     using CoreLib;
     using TransformLib;
 
-    using ICSharpCode.SharpZipLib.Checksums;
+    using ICSharpCode.SharpZipLib.Checksum;
     using CoreLib.Diagnostics;
     using System.Threading;
     using System.Threading.Tasks;
     using CyClone.Core;
 
-    public static class StreamExtensions
+    public static partial class StreamExtensions
     {
         public static string GetMD5Hash(this System.IO.Stream self, long offset, int length, bool restoreOffset = true)
         {
@@ -110,7 +110,7 @@ namespace CyClone.Streams
                     case HashType.Adler32:
                     case HashType.CRC32:
                         checkSumAlgorithm.Reset();
-                        checkSumAlgorithm.Update(buffer, 0, read);
+                        checkSumAlgorithm.Update(new ArraySegment<byte>(buffer, 0, read));
                         hash = BitConverter.GetBytes(checkSumAlgorithm.Value);
                         break;
                     default:

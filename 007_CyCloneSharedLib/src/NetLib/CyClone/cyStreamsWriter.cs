@@ -37,7 +37,7 @@ namespace CyClone.Core
             {
                 if (value.IsSucessfull)
                 {
-                    LastWriteAmount += buffer.Length;
+                    LastWriteAmount += count;
                 }
             }
 

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 using Win32API.Headers.Windows;
 using Win32API.Headers.Windows.Structures;
 using Win32API.Headers.Winbase;
-using Win32API.Headers.Winbase.Defenitions;
+using static Win32API.Headers.Winbase.Defenitions;
 using Win32API.Headers.Winbase.Structures;
 using Win32API.Headers.WinNT;
 using Win32API.Headers.WinNT.Enumerations;
@@ -656,7 +656,7 @@ namespace CyClone.Core
 				fileName = cyPath.ToUNCFileName(fileName);
 
 			foundData = new WIN32_FILE_ATTRIBUTE_DATA();
-			var result = Kernel32.GetFileAttributesEx("\\\\?\\" + fileName, GET_FILEEX_INFO_LEVELS.GetFileExInfoStandard, ref foundData);
+			var result = Kernel32.GetFileAttributesEx("\\\\?\\" + fileName, GET_FILEEX_INFO_LEVELS.GetFileExInfoStandard, out foundData);
 			if (!result && throwOnError)
 				throw new Win32Exception();
 			return result;

@@ -18,7 +18,7 @@ namespace CyClone.Core {
     /// <summary>
     /// Exposes static methods for creating, moving and enumerating through directories and subdirectories and junctions.
     /// </summary>
-    public static class cyDirectory
+    public static partial class cyDirectory
     {
 
         #region Enumeration Methods
@@ -136,7 +136,10 @@ namespace CyClone.Core {
 
             if (cyPath.IsNormalUNCPath(path))
                 path = cyPath.ToUNCFileName(path);
-            if (!Kernel32.CreateDirectory(@"\\?\" + path, IntPtr.Zero))
+            var parent = Path.GetDirectoryName(path);
+            if (!String.IsNullOrEmpty(parent) && !Exists(parent))
+                Create(parent);
+            if (!Kernel32.CreateDirectory(@"\\?\" + path, IntPtr.Zero) && Marshal.GetLastWin32Error() != 183) // ERROR_ALREADY_EXISTS
                 throw new Win32Exception();
         }
 

@@ -109,7 +109,7 @@ namespace CyClone.Core
                 }
             }
 
-            foreach (var sourceFile in source.GetFiles())
+            foreach (IcyFileInfo sourceFile in source.GetFiles())
             {
                 if (abortHandle != null && abortHandle.IsAborted)
                 {

@@ -151,7 +151,7 @@ namespace CyClone.Core
 					}
 				}
 
-				foreach( var file in sourceStructure.GetFiles().OrderBy ( x => x.Length ) ) {
+				foreach( IcyFileInfo file in sourceStructure.GetFiles().OrderBy ( x => x.Length ) ) {
 					try {
 						cToken.ThrowIfCancellationRequested ();
 						if( !file.Exists ) {
