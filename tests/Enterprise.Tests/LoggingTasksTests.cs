@@ -79,5 +79,31 @@ namespace Enterprise.Tests
             variable.Reset();
             Assert.Null(Environment.GetEnvironmentVariable(name));
         }
+
+        [Fact]
+        public void ApplicationAndRegistryScriptTasksRun()
+        {
+            var folder = TestHelpers.NewTempDirectory();
+            var application = new SharedLib.Tasks.Task
+            {
+                TaskType = SharedLib.Tasks.TaskType.Application,
+                StartInfo = new CoreLib.Diagnostics.CoreProcessStartInfo { FileName = "touch", Arguments = "ran", WorkingDirectory = folder, WaitForTermination = true },
+            };
+            application.Execute(null);
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "ran")));
+
+            var key = @"Software\EnterpriseTests\Task" + Guid.NewGuid().ToString("N");
+            var script = new SharedLib.Tasks.Task
+            {
+                TaskType = SharedLib.Tasks.TaskType.Script,
+                ScriptType = SharedLib.Tasks.ScriptTypes.Registry,
+                Data = "Windows Registry Editor Version 5.00\r\n\r\n[HKEY_CURRENT_USER\\" + key + "]\r\n\"Name\"=\"value\"\r\n",
+                StartInfo = new CoreLib.Diagnostics.CoreProcessStartInfo(),
+            };
+            script.Execute(null);
+            using (var written = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(key))
+                Assert.Equal("value", written.GetValue("Name"));
+            Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(key);
+        }
     }
 }

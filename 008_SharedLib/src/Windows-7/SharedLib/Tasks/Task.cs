@@ -21,6 +21,7 @@ using SharedLib.ViewModels;
 using SharedLib.Dispatcher;
 
 using CyClone.Core;
+using Win32API.Internals;
 
 namespace SharedLib.Tasks
 {
@@ -69,10 +70,7 @@ namespace SharedLib.Tasks
                     if (TaskType == TaskType.Notification)
                     {
                         IsActive = true;
-                        WindowShowParams param = new WindowShowParams(TaskName);
-                        param.Icon = System.Windows.MessageBoxImage.Asterisk;
-                        param.AllowDrag = false;
-                        param.TopMost = true;
+                        WindowShowParams param = GetNotificationParams();
                         NotificationModel = ClientInstance.Instance.CreateNotificationModel(this.Data, param);                        
                         NotificationModel.ShowDialogAsync(ClientInstance.Instance.MainWindowHandle);
                         if (StartInfo.WaitForTermination)
@@ -226,6 +224,16 @@ namespace SharedLib.Tasks
             {
                 throw;
             }
+        }
+
+        // Apart from Execute: naming a WPF type there would keep every task from running where WPF is missing.
+        private WindowShowParams GetNotificationParams()
+        {
+            WindowShowParams param = new WindowShowParams(TaskName);
+            param.Icon = System.Windows.MessageBoxImage.Asterisk;
+            param.AllowDrag = false;
+            param.TopMost = true;
+            return param;
         }
 
         public override void Terminate()
