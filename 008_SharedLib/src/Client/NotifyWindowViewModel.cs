@@ -21,13 +21,21 @@ namespace Client
 
     public class WindowShowParams
     {
+        // Kept as a number: a field of a WPF type keeps the class from loading where WPF is missing.
+        private int icon;
+
         public WindowShowParams(string title)
         {
             Title = title;
         }
 
         public string Title { get; private set; }
-        public MessageBoxImage Icon { get; set; }
+        public MessageBoxImage Icon
+        {
+            get { return (MessageBoxImage)icon; }
+            set { icon = (int)value; }
+        }
+
         public bool AllowDrag { get; set; }
         public bool TopMost { get; set; }
     }
@@ -62,6 +70,7 @@ namespace Client
                 window.Closed += OnClosed;
                 shown.Set();
                 window.ShowDialog();
+                window.Dispatcher.InvokeShutdown();
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;

@@ -21,6 +21,7 @@ using SharedLib.ViewModels;
 using SharedLib.Dispatcher;
 
 using CyClone.Core;
+using Win32API.Internals;
 
 namespace SharedLib.Tasks
 {
@@ -69,10 +70,7 @@ namespace SharedLib.Tasks
                     if (TaskType == TaskType.Notification)
                     {
                         IsActive = true;
-                        WindowShowParams param = new WindowShowParams(TaskName);
-                        param.Icon = System.Windows.MessageBoxImage.Asterisk;
-                        param.AllowDrag = false;
-                        param.TopMost = true;
+                        WindowShowParams param = GetNotificationParams();
                         NotificationModel = ClientInstance.Instance.CreateNotificationModel(this.Data, param);                        
                         NotificationModel.ShowDialogAsync(ClientInstance.Instance.MainWindowHandle);
                         if (StartInfo.WaitForTermination)
@@ -228,6 +226,16 @@ namespace SharedLib.Tasks
             }
         }
 
+        // Apart from Execute: naming a WPF type there would keep every task from running where WPF is missing.
+        private WindowShowParams GetNotificationParams()
+        {
+            WindowShowParams param = new WindowShowParams(TaskName);
+            param.Icon = System.Windows.MessageBoxImage.Asterisk;
+            param.AllowDrag = false;
+            param.TopMost = true;
+            return param;
+        }
+
         public override void Terminate()
         {
             if (IsActive)
@@ -316,7 +324,7 @@ namespace SharedLib.Tasks
             if (Data == null)
                 throw new ArgumentNullException("Data");
             string tFileName = RandomGenerator.RandomString(10, 97, 122);
-            tFileName = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), tFileName + ".bat");
+            tFileName = Path.Combine(Path.GetTempPath(), tFileName + ".bat");
             using (StreamWriter writer = new StreamWriter(tFileName))
             {
                 writer.Write(Data);
@@ -330,7 +338,7 @@ namespace SharedLib.Tasks
             if (Data == null)
                 throw new ArgumentNullException("Data");
             string tFileName = RandomGenerator.RandomString(10, 97, 122);
-            tFileName = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), tFileName + ".vbs");
+            tFileName = Path.Combine(Path.GetTempPath(), tFileName + ".vbs");
             using (StreamWriter writer = new StreamWriter(tFileName))
             {
                 writer.Write(Data);
@@ -344,7 +352,7 @@ namespace SharedLib.Tasks
             if (Data == null)
                 throw new ArgumentNullException("Data");
             string tFileName = RandomGenerator.RandomString(10, 97, 122);
-            tFileName = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), tFileName + ".au3");
+            tFileName = Path.Combine(Path.GetTempPath(), tFileName + ".au3");
             using (StreamWriter writer = new StreamWriter(tFileName))
             {
                 writer.Write(Data);
