@@ -17,6 +17,12 @@ namespace SharedLib
         [NonSerialized]
         private IItemBase container;
 
+        [NonSerialized]
+        private bool isInitialized;
+
+        [NonSerialized]
+        private System.Windows.Threading.Dispatcher uiDispatcher;
+
         [DataMember]
         public int ID
         {
@@ -36,6 +42,28 @@ namespace SharedLib
                 container = value;
                 RaisePropertyChanged("Container");
             }
+        }
+
+        /// <summary>
+        /// Gets or sets whether the item has been set up for use (templates and loaded items).
+        /// </summary>
+        public bool IsInitialized
+        {
+            get { return isInitialized; }
+            set
+            {
+                isInitialized = value;
+                RaisePropertyChanged("IsInitialized");
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets the dispatcher of the thread that owns the item's collections (null: any thread).
+        /// </summary>
+        public System.Windows.Threading.Dispatcher UIDispatcher
+        {
+            get { return uiDispatcher; }
+            set { uiDispatcher = value; }
         }
     }
 

@@ -128,7 +128,7 @@ namespace SharedLib.ViewModels
 
                     foreach (object item in value)
                     {
-                        AddInternal(item, false, false);
+                        AddInternal(item, false, false, false);
                     }
                 }
 
@@ -349,7 +349,7 @@ namespace SharedLib.ViewModels
             return Items.Contains(value);
         }
 
-        private void AddInternal(object item, bool notifyDerived = true, bool countAsAdded = true)
+        private void AddInternal(object item, bool notifyDerived = true, bool countAsAdded = true, bool addToInternal = true)
         {
             if (item == null) { throw new System.ArgumentNullException(nameof(item)); }
             if (IsTrackingModifications)
@@ -361,7 +361,7 @@ namespace SharedLib.ViewModels
                 AttachINotifyPropertyChange(item);
             }
 
-            Items.Add(item);
+            if (addToInternal) Items.Add(item);
 
             if (notifyDerived)
             {

@@ -25,14 +25,14 @@ namespace SharedLib.ViewModels
 
         public static void BinderRaiseExecChanged(this IMenuItemViewModel binder)
         {
-            if (binder == null || binder.Command == null)
+            if (binder == null)
             {
                 return;
             }
             binder.Command?.RaiseCanExecuteChanged();
             foreach (var subBinder in binder.Children)
             {
-                BinderRaiseExecChanged(binder.Children);
+                BinderRaiseExecChanged(subBinder);
             }
         }
 
