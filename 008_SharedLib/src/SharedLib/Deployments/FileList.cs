@@ -149,7 +149,8 @@ namespace SharedLib.Deployment
 					ExcludeDirectories = list.ExcludeDirectories,
 					IncludeDirectories = list.IncludeDirectories,
 					TrashFiles = list.TrashFiles,
-					TrashDirectories = list.TrashDirectories
+					TrashDirectories = list.TrashDirectories,
+					IncludeSubDirectories = list.IncludeSubDirectories
 				};
 			}
 			else
