@@ -4,14 +4,97 @@ using System.Linq;
 using System.Net;
 using CyClone;
 using ICSharpCode.SharpZipLib.Core;
+using Microsoft.Win32;
 using SharedLib.Configuration;
 using SharedLib.Deployment;
+using SharedLib.Plugins;
+using TransformLib.Encryption;
+using Win32API.Headers.Shlobj.Defenitions;
 using Xunit;
 
 namespace Enterprise.Tests
 {
     public class ConfigurationTests
     {
+        [Fact]
+        public void ClientSettingsSaveAndLoadBack()
+        {
+            var dir = TestHelpers.NewTempDirectory();
+            var oldDataPath = ClientSettings.GetRegistryDataPath();
+            try
+            {
+                var settings = new ClientSettings { FilePath = Path.Combine(dir, "Cache", "Settings.gcf") };
+                settings.SetDefaults();
+                Assert.Equal("default", settings.SkinName);
+                Assert.Equal(Path.Combine(settings.DataPath, "Skins"), settings.SkinsPath);
+
+                settings.DataPath = dir;
+                settings.Number = 7;
+                settings.ManagerPassword = "secret";
+                settings.VirtualDesktopItems[CSIDL.System] = true;
+                settings.TimeNotificationMessage = new string('x', 5000);
+                settings.SaveSettings();
+                var longLength = new FileInfo(settings.FilePath).Length;
+                settings.TimeNotificationMessage = "";
+                settings.SaveSettings();
+                Assert.True(new FileInfo(settings.FilePath).Length < longLength - 4000);
+
+                Assert.True(ClientSettings.TryGetCacheSettingsFileName(out var cached));
+                Assert.Equal(settings.FilePath, cached);
+                var loaded = SharedSettings.FromFile<ClientSettings>(cached);
+                Assert.Equal(7, loaded.Number);
+                Assert.Equal(SHA1.EncodeStringToBase64("secret"), loaded.ManagerPassword);
+                Assert.True(loaded.VirtualDesktopItems[CSIDL.System]);
+                Assert.Equal(KnownFolderTypes.All, loaded.RedirectedFolders);
+
+                var copy = new ClientSettings();
+                copy.Initialize(loaded, false);
+                Assert.True(copy.IsInitialized);
+                Assert.Equal(loaded.ManagerPassword, copy.ManagerPassword);
+                Assert.Equal(Path.Combine(dir, "Modules"), copy.ModulesPath);
+                copy.ManagerPassword = " ";
+                Assert.Equal(" ", copy.ManagerPassword);
+                Assert.Throws<ArgumentNullException>(() => copy.Initialize(null));
+            }
+            finally
+            {
+                if (oldDataPath != null)
+                    ClientSettings.SetRegistryDataPath(oldDataPath);
+                else
+                    Registry.CurrentUser.DeleteSubKeyTree(@"Software\CyreLia", false);
+            }
+        }
+
+        [Fact]
+        public void ServiceSettingsSaveAndLoadBack()
+        {
+            var settings = new ServiceSettings { FilePath = Path.Combine(TestHelpers.NewTempDirectory(), "Service.gcf") };
+            settings.SetDefaults();
+            Assert.True(settings.IsNetworkSettingsValid);
+            Assert.Equal("0.0.0.0", settings.BindAddress);
+            settings.BindAddress = "300.1.1.1";
+            Assert.Equal("0.0.0.0", settings.BindAddress);
+
+            settings.Set("BindPort", "5000");
+            settings.Set("EnableKeepAlive", (object)"False");
+            settings.Set("NoSuchSetting", "1");
+            settings.Client.SkinName = "dark";
+            settings.Plugins.Add(new PluginConfiguration { FileName = "Billing.dll" });
+            settings.SaveSettings();
+
+            var loaded = SharedSettings.FromFile<ServiceSettings>(settings.FilePath);
+            Assert.Equal(5000, loaded.Get<int>("BindPort"));
+            Assert.False(loaded.EnableKeepAlive);
+            Assert.Equal(44967, loaded.ManagerPort);
+            Assert.Equal("dark", loaded.Client.SkinName);
+            Assert.Equal("Billing.dll", loaded.Plugins.Single().FileName);
+            loaded.ManagerPort = 70000;
+            Assert.False(loaded.IsNetworkSettingsValid);
+            Assert.Throws<ArgumentException>(() => loaded.Get<int>("NoSuchSetting"));
+            Assert.Throws<ArgumentException>(() => new ServiceSettings().SaveSettings());
+            Assert.Throws<FileNotFoundException>(() => SharedSettings.FromFile<ServiceSettings>(settings.FilePath + ".missing"));
+        }
+
         [Fact]
         public void FileListFiltersRealPaths()
         {

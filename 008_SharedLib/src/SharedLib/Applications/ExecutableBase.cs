@@ -41,7 +41,7 @@ namespace SharedLib.Applications
         private LicenseReservationType reservationType;
 
         [NonSerialized()]
-        private ListCollectionView hierarchicalView;
+        private object hierarchicalView;
 
 
         public SharedLib.Deployment.DeploymentProfile DefaultDeploymentProfile
@@ -368,7 +368,7 @@ namespace SharedLib.Applications
         }
         IItemVisualOptions IHasVisualOptions.VisualOptions => visualOptions;
 
-        public ListCollectionView HierarchicalView
+        public object HierarchicalView
         {
             get
             {

@@ -846,7 +846,7 @@ namespace SharedLib.Configuration
            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter xmlFormatter =
            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 
-            using (FileStream writer = new FileStream(sFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+            using (FileStream writer = new FileStream(sFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
             {
                 xmlFormatter.Serialize(writer, this);
             }

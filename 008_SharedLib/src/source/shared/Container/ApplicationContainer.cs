@@ -59,7 +59,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 				if (UIDispatcher == null || UIDispatcher.CheckAccess()) {
 					action();
 				} else {
-					UIDispatcher.Invoke(action);
+					UIDispatcher.Invoke((Delegate)action);
 				}
 			}
 
@@ -83,7 +83,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 				if (UIDispatcher == null || UIDispatcher.CheckAccess()) {
 					action();
 				} else {
-					UIDispatcher.Invoke(action);
+					UIDispatcher.Invoke((Delegate)action);
 				}
 			}
 
@@ -107,7 +107,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 				if (UIDispatcher == null || UIDispatcher.CheckAccess()) {
 					action();
 				} else {
-					UIDispatcher.Invoke(action);
+					UIDispatcher.Invoke((Delegate)action);
 				}
 			}
 
@@ -131,7 +131,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 				if (UIDispatcher == null || UIDispatcher.CheckAccess()) {
 					action();
 				} else {
-					UIDispatcher.Invoke(action);
+					UIDispatcher.Invoke((Delegate)action);
 				}
 			}
 
@@ -155,7 +155,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 				if (UIDispatcher == null || UIDispatcher.CheckAccess()) {
 					action();
 				} else {
-					UIDispatcher.Invoke(action);
+					UIDispatcher.Invoke((Delegate)action);
 				}
 			}
 
@@ -179,7 +179,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 				if (UIDispatcher == null || UIDispatcher.CheckAccess()) {
 					action();
 				} else {
-					UIDispatcher.Invoke(action);
+					UIDispatcher.Invoke((Delegate)action);
 				}
 			}
 
@@ -357,7 +357,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 		this.Add(item, UIDispatcher);
 	}
 
-	public void Add<T>(T item, Dispatcher dispatcher) 
+	public void Add<T>(T item, System.Windows.Threading.Dispatcher dispatcher) 
 	{
 		Action action = new Action(() => 
 		{
@@ -365,7 +365,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 		});
 
 		if (dispatcher != null) {
-			dispatcher.Invoke(action);
+			dispatcher.Invoke((Delegate)action);
 		} else {
 			action();
 		}
@@ -376,7 +376,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 		Remove(item, UIDispatcher);
 	}
 
-	public void Remove<T>(T item, Dispatcher dispatcher) 
+	public void Remove<T>(T item, System.Windows.Threading.Dispatcher dispatcher) 
 	{
 		Action action = new Action(() => 
 		{
@@ -384,7 +384,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 		});
 
 		if (dispatcher != null) {
-			dispatcher.Invoke(action);
+			dispatcher.Invoke((Delegate)action);
 		} else {
 			action();
 		}
@@ -395,7 +395,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 		Unassign(item, UIDispatcher);
 	}
 
-	public void Unassign<T>(T item, Dispatcher dispatcher) 
+	public void Unassign<T>(T item, System.Windows.Threading.Dispatcher dispatcher) 
 	{
 		Action action = new Action(() => 
 		{
@@ -403,7 +403,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 		});
 
 		if (dispatcher != null) {
-			dispatcher.Invoke(action);
+			dispatcher.Invoke((Delegate)action);
 		} else {
 			action();
 		}
