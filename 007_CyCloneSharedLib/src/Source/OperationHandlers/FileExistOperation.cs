@@ -61,7 +61,7 @@ namespace CyClone.Operations
         {
             try
             {
-                if (HasParamsCount(1) == true)
+                if (HasParamsCount(2) == true)
                 {
                     string file =
                         GetParameterAt<string>(1);

@@ -87,7 +87,7 @@ namespace CyClone.Operations
                             SourceStructure.Destination), true);
 
                     HandleManager.SharesList.VerifyAccess(destination.FullName,
-                        FileAccess.Read, Dispatcher);
+                        FileAccess.ReadWrite, Dispatcher);
 
                     RaiseStateUpdate(OperationState.WaitingDispatcher);
                     AbortHandle = SourceStructure.BeginCompare(destination);
@@ -97,7 +97,7 @@ namespace CyClone.Operations
 
                     if (AbortHandle.IsAborted == false)
                     {
-                        RaiseStateUpdate(OperationState.Completed, difflist);
+                        RaiseStateUpdate(OperationState.Update, difflist);
                     }
                 }
                 else
@@ -148,7 +148,7 @@ namespace CyClone.Operations
         {
             try
             {
-                if (HasOpParametersCount(2) == true)
+                if (HasOpParametersCount(5) == true)
                 {
                     RaiseStarted();
                     AbortHandle = new AbortHandle();
@@ -162,8 +162,8 @@ namespace CyClone.Operations
                                     FileAccess.Read, Dispatcher);
 
                     cyStructure structure = HandleManager.GetStructure(fullName,
-                                        inclubeHiddenFiles, flevel, AbortHandle,
-                                        65536, HashType.None);
+                                        true, flevel, AbortHandle,
+                                        bufferSize, hashType);
                     RaiseCompleted(structure);
                 }
                 else

@@ -30,11 +30,12 @@ namespace CyClone.Core
 
             ThreadWait.WaitAll(events);
 
-            foreach (StreamAction value in this.Actions.Values)
+            foreach (cyRemoteFileStream rem in streamList)
             {
+                var value = this.Actions[rem] as StreamAction;
                 if (value.IsSucessfull)
                 {
-                    LastWriteAmount += buffer.Length;
+                    LastWriteAmount += count;
                 }
             }
 
