@@ -37,6 +37,14 @@ namespace SharedLib.ViewModels
         /// </summary>
         protected TView ViewCore { get; private set; }
 
+        /// <summary>
+        /// Gets the view of this view model, for the view that shows it.
+        /// </summary>
+        public TView View
+        {
+            get { return ViewCore; }
+        }
+
         public virtual bool HasErrors
         {
             get

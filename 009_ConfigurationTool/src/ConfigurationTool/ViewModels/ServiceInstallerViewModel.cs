@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using Win32API.Modules;
 using Win32API.Headers.Winbase;
 using Win32API.Headers.Windows;
+using Structures = Win32API.Headers.Windows.Structures;
 using System.Windows;
 
 namespace ConfigurationTool.ViewModels
