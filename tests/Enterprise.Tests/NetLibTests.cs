@@ -83,5 +83,25 @@ namespace Enterprise.Tests
             receiver.Close();
             sender.Close();
         }
+
+        [Fact]
+        public void NetworkHolderCreatesAndReplacesItsConnections()
+        {
+            var network = new NetworkBase();
+            var changes = new System.Collections.Generic.List<ConnectionChangedArgs>();
+            network.ConnectionChanged += (sender, e) => changes.Add(e);
+
+            var stream = network.StreamConnection;
+            Assert.Same(stream, network.StreamConnection);
+            Assert.Equal(SocketType.Dgram, network.DataGramConnection.Socket.SocketType);
+            var replacement = new SocketConnection();
+            ((INetwork)network).StreamConnection = replacement;
+
+            Assert.Equal(3, changes.Count);
+            Assert.Null(changes[0].OldConnection);
+            Assert.Same(stream, changes[0].NewConnection);
+            Assert.Same(stream, changes[2].OldConnection);
+            Assert.Same(replacement, changes[2].NewConnection);
+        }
     }
 }
