@@ -45,7 +45,22 @@ namespace ConfigurationTool.Views
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected virtual Object CreateElement() {
+            return this.LoadPage();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Object LoadPage() {
             return Application.LoadComponent(new Uri(String.Format("/ConfigurationTool;component/ConfigurationTool/Views/{0}.xaml", this.page), UriKind.Relative));
+        }
+
+        /// <summary>
+        /// Loads the element and hands what is typed into its password box (named "password") to the view model.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected Object CreateElementWithPassword(Action<Object, String> setPassword) {
+            FrameworkElement element = (FrameworkElement)this.LoadPage();
+            ((PasswordBox)element.FindName("password")).PasswordChanged += (sender, e) => setPassword(this.DataContext, ((PasswordBox)sender).Password);
+            return element;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -91,15 +106,8 @@ namespace ConfigurationTool.Views
         public SubscriptionWizardView() : base("SubscriptionWizardView") {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override Object CreateElement() {
-            FrameworkElement element = (FrameworkElement)base.CreateElement();
-            ((PasswordBox)element.FindName("password")).PasswordChanged += this.OnPasswordChanged;
-            return element;
-        }
-
-        private void OnPasswordChanged(Object sender, RoutedEventArgs e) {
-            ((SubscriptionWizardItem)this.DataContext).SubscriptionPassword = ((PasswordBox)sender).Password;
+            return this.CreateElementWithPassword((viewModel, password) => ((SubscriptionWizardItem)viewModel).SubscriptionPassword = password);
         }
     }
 
@@ -116,15 +124,8 @@ namespace ConfigurationTool.Views
         public ServiceInstallerView() : base("ServiceInstallerView") {
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         protected override Object CreateElement() {
-            FrameworkElement element = (FrameworkElement)base.CreateElement();
-            ((PasswordBox)element.FindName("password")).PasswordChanged += this.OnPasswordChanged;
-            return element;
-        }
-
-        private void OnPasswordChanged(Object sender, RoutedEventArgs e) {
-            ((ServiceInstallerViewModel)this.DataContext).ServicePassword = ((PasswordBox)sender).Password;
+            return this.CreateElementWithPassword((viewModel, password) => ((ServiceInstallerViewModel)viewModel).ServicePassword = password);
         }
     }
 }
