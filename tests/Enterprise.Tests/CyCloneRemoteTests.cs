@@ -26,12 +26,7 @@ namespace Enterprise.Tests
         /// <summary>A server dispatcher serving CyClone's commands with a share of the folder, and a connected client.</summary>
         public CyCloneRemoteTests()
         {
-            var (clientConnection, serverConnection) = NetLibTests.ConnectedPair();
-            server.Parsers.Add(new cyCommandParser());
-            server.AttachConnection(serverConnection);
-            serverConnection.Receive();
-            client.AttachConnection(clientConnection);
-            clientConnection.Receive();
+            DispatcherTests.DispatcherPair(client, server, new cyCommandParser());
             HandleManager.SharesList.Add(root, new cyAccessList { AllowAny = true, Access = FileAccess.ReadWrite });
         }
 
