@@ -2,8 +2,11 @@ using System;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
+using System.Windows.Input;
 using Client;
+using IntegrationLib;
 using SkinInterfaces;
 using SkinLib;
 
@@ -11,7 +14,8 @@ namespace SkinHost
 {
     /// <summary>
     /// The shortest client program for the skin: it creates the client, composes SkinBase.dll with MEF, shows the
-    /// exported main window and places the skin's components into its panels.
+    /// exported main window and places the skin's components into its panels. It stands in for the product's sign-in:
+    /// Enter logs in (Shift+Enter tries a login that fails) and, once logged in, logs out.
     /// Usage: SkinHost.exe [login video path]
     /// </summary>
     public static class Program
@@ -42,6 +46,34 @@ namespace SkinHost
                 bool page = component is ICustomComponent custom && custom.Type == ComponentTypes.Page;
                 (page ? mainWindow.DesktopPanel : mainWindow.ForegroundPanel).Items.Add(component);
             }
+            window.KeyDown += async (s, e) =>
+            {
+                if (e.Key != Key.Enter)
+                    return;
+                if (client.LoginState == LoginState.LoggedIn)
+                {
+                    client.SetLoginState(LoginState.LoggingOut);
+                    client.SetActivity(StartupModuleActivity.StoringPersonalFiles);
+                    await Task.Delay(1500);
+                    client.SetLoginState(LoginState.NotLogedIn);
+                }
+                else if (client.LoginState == LoginState.NotLogedIn || client.LoginState == LoginState.Failed)
+                {
+                    bool fail = Keyboard.Modifiers == ModifierKeys.Shift;
+                    client.SetLoginState(LoginState.LoggingIn);
+                    foreach (StartupModuleActivity activity in new[] { StartupModuleActivity.Connecting, StartupModuleActivity.Authenticating, StartupModuleActivity.LoadingProfile, StartupModuleActivity.RestoringPersonalFiles, StartupModuleActivity.RunningTasks })
+                    {
+                        client.SetActivity(activity);
+                        await Task.Delay(1000);
+                        if (fail && activity == StartupModuleActivity.Authenticating)
+                        {
+                            client.SetLoginState(LoginState.Failed, LoginResult.InvalidCredentials);
+                            return;
+                        }
+                    }
+                    client.SetLoginState(LoginState.LoggedIn);
+                }
+            };
             application.Run(window);
         }
     }

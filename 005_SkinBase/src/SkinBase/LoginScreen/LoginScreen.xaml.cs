@@ -34,6 +34,15 @@ namespace SkinBase
             }
             System.Windows.Application.Current.Resources.Add("_VIDEO_STORY_BOARD", videoStoryBoard);
             this.InitializeComponent();
+            ClientInstance.Instance.LoginStateChange += this.OnClientLoginStateChange;
+        }
+
+        private void OnClientLoginStateChange(object sender, UserEventArgs args)
+        {
+            if (args.State == LoginState.LoggedIn || args.State == LoginState.NotLogedIn)
+            {
+                this.Visibility = args.State == LoginState.LoggedIn ? Visibility.Collapsed : Visibility.Visible;
+            }
         }
     }
 }
