@@ -118,7 +118,6 @@ namespace Enterprise.Tests
             Assert.Equal(ProcessWindowStyle.Hidden, process.StartInfo.WindowStyle);
             Assert.True(process.StartInfo.CreateNoWindow);
             Assert.Null(Environment.GetEnvironmentVariable(SharedFunctions.EXECUTABLE_ID));
-            Assert.Throws<NullReferenceException>(() => exe.GetProcessForExecutable(null));
         }
 
         [Fact]

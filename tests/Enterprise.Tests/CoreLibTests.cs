@@ -23,10 +23,11 @@ namespace Enterprise.Tests
             {
                 var process = new CoreProcess(child, true);
                 Assert.Equal(Process.GetCurrentProcess().Id, process.ParentId);
-                Assert.EndsWith("sleep 30", process.CommandLine);
                 Assert.Equal(directory, process.CurrentDirectory);
                 var local = process.MainModule;
                 Assert.Equal("sleep", Path.GetFileName(local.FileName));
+                Assert.Equal("\"" + local.FileName + "\" 30", process.CommandLine);
+                Assert.Equal(" 30", SharedLib.Tasks.CoreProcessExtensions.ToTask(process).StartInfo.Arguments);
 
                 var (client, _) = DispatcherTests.DispatcherPair(null, null, new ProcessCommandParser());
                 var remote = new RemoteCoreProcess(child);

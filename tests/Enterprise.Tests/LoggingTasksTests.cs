@@ -91,6 +91,7 @@ namespace Enterprise.Tests
             };
             application.Execute(null);
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "ran")));
+            new SharedLib.Tasks.Task { TaskType = SharedLib.Tasks.TaskType.Application, StartInfo = new CoreLib.Diagnostics.CoreProcessStartInfo { FileName = "true" } }.Execute(null);
 
             var key = @"Software\EnterpriseTests\Task" + Guid.NewGuid().ToString("N");
             var script = new SharedLib.Tasks.Task

@@ -74,7 +74,9 @@ namespace Enterprise.Tests
             var big = new byte[65500];
             new Random(3).NextBytes(big);
             sender.Send(big);
-            sender.Send(new byte[] { 1, 2, 3 });
+            var unconnected = new SocketConnection(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            EndPoint to = receiver.Socket.LocalEndPoint;
+            Assert.Equal(3, unconnected.SendTo(new byte[] { 1, 2, 3 }, ref to));
 
             Assert.True(received.TryTake(out var first, 5000));
             Assert.Equal(big, first);
@@ -82,6 +84,7 @@ namespace Enterprise.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, second);
             receiver.Close();
             sender.Close();
+            unconnected.Close();
         }
 
         [Fact]

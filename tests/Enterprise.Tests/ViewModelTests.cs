@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
-using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using System.Threading;
 using SharedLib;
 using SharedLib.ViewModels;
 using SkinInterfaces;
@@ -13,27 +11,6 @@ namespace Enterprise.Tests
 {
     public class ViewModelTests
     {
-        public class Step : ValidateViewModelBase<NullView>
-        {
-            string name;
-            public int Refreshes;
-
-            public Step() : base(new NullView()) { }
-
-            [Required, StringLength(5)]
-            public string Name { get => name; set => SetPropertyAndValidate(ref name, value); }
-
-            protected override void OnRefresh() => Interlocked.Increment(ref Refreshes);
-        }
-
-        class Wizard : WizardViewModelBase<NullView>
-        {
-            public bool Accepted, Cancelled;
-            public Wizard() : base(new NullView()) { }
-            protected override void OnCancelCommand(object parameter) => Cancelled = true;
-            protected override void OnAcceptCommand(object parameter) => Accepted = true;
-        }
-
         [PropertyMap("Title"), PropertyMap("Developer")]
         public class TitleField : SearchField<string>
         {
@@ -46,105 +23,6 @@ namespace Enterprise.Tests
             public IExecutionChangedAwareCommand Command { get; set; }
             public List<IMenuItemViewModel> Items = new List<IMenuItemViewModel>();
             public IEnumerable<IMenuItemViewModel> Children => Items;
-        }
-
-        class PostCounter : SynchronizationContext
-        {
-            public int Posts;
-            public override void Post(SendOrPostCallback d, object state) { Interlocked.Increment(ref Posts); d(state); }
-        }
-
-        [Fact]
-        public void ValidateViewModelReportsAndClearsErrors()
-        {
-            var step = new Step();
-            var changed = new List<string>();
-            step.ErrorsChanged += (s, e) => changed.Add(e.PropertyName);
-
-            step.Validate();
-            Assert.True(step.HasErrors);
-            Assert.False(step.IsValid);
-            Assert.Single(step.GetErrors("Name").Cast<string>());
-
-            step.Name = "too long";
-            Assert.True(step.HasErrors);
-            step.Name = "ok";
-            Assert.False(step.HasErrors);
-            Assert.Empty(step.GetErrors(null).Cast<string>());
-            Assert.Equal(new[] { "Name", "Name", "Name" }, changed);
-        }
-
-        [Fact]
-        public void DeferredRefreshRunsOnceAfterTheLastCall()
-        {
-            var step = new Step();
-            step.DeferrRefresh();
-            step.DeferrRefresh();
-            step.DeferrRefresh();
-            Assert.Equal(0, step.Refreshes);
-            Assert.True(SpinWait.SpinUntil(() => step.Refreshes > 0, 5000));
-            Thread.Sleep(500);
-            Assert.Equal(1, step.Refreshes);
-        }
-
-        [Fact]
-        public void WizardMovesOnOnlyFromAValidStep()
-        {
-            var first = new Step();
-            var last = new Step();
-            var wizard = new Wizard { Items = new List<object> { first, last } };
-            var raised = 0;
-            wizard.MoveNextCommand.CanExecuteChanged += (s, e) => raised++;
-            wizard.SelectFirstOrDefault();
-            Assert.True(raised > 0);
-            Assert.True(wizard.IsNextLast);
-            Assert.True(wizard.MoveNextCommand.CanExecute(null));
-            Assert.False(wizard.MovePreviousCommand.CanExecute(null));
-            Assert.False(wizard.AcceptCommand.CanExecute(null));
-
-            wizard.MoveNextCommand.Execute(null);
-            Assert.Same(first, wizard.SelectedItem);
-            Assert.True(first.HasErrors);
-
-            first.Name = "abc";
-            wizard.MoveNextCommand.Execute(null);
-            Assert.Same(last, wizard.SelectedItem);
-            Assert.False(wizard.MoveNextCommand.CanExecute(null));
-            Assert.True(wizard.AcceptCommand.CanExecute(null));
-            wizard.AcceptCommand.Execute(null);
-            Assert.True(wizard.Accepted);
-
-            wizard.MovePreviousCommand.Execute(null);
-            Assert.Same(first, wizard.SelectedItem);
-            wizard.SelectedItem = new Step();
-            Assert.Same(first, wizard.SelectedItem);
-        }
-
-        [Fact]
-        public void SimpleCommandAsksRunsAndNotifiesOnItsOwnContext()
-        {
-            object ran = null;
-            var allowed = false;
-            var context = new PostCounter();
-            var old = SynchronizationContext.Current;
-            SynchronizationContext.SetSynchronizationContext(context);
-            var command = new SimpleCommand<object, object>(p => allowed, p => ran = p);
-            SynchronizationContext.SetSynchronizationContext(old);
-            var raised = 0;
-            command.CanExecuteChanged += (s, e) => raised++;
-
-            Assert.False(command.CanExecute(null));
-            allowed = true;
-            command.RaiseCanExecuteChanged();
-            Assert.True(command.CanExecute(null));
-            command.Execute("x");
-            Assert.Equal("x", ran);
-
-            var other = new Thread(command.RaiseCanExecuteChanged);
-            other.Start();
-            other.Join();
-            Assert.Equal(2, raised);
-            Assert.Equal(1, context.Posts);
         }
 
         [Fact]

@@ -1322,6 +1322,7 @@ namespace ServerQueryLib
             try
             {
                 this.Responses.Clear();
+                this.Players.Clear();
                 string strData = System.Text.Encoding.Default.GetString(Response);
 
                 //  Remove Header
@@ -1338,7 +1339,7 @@ namespace ServerQueryLib
                     player.Index = intIndex;
                     player.Frags = int.Parse(arrData[intIndex].Split(' ')[0]);
                     player.Ping = int.Parse(arrData[intIndex].Split(' ')[1]);
-                    player.Name = arrData[intIndex].Split(' ')[2].Replace("\"", "");
+                    player.Name = arrData[intIndex].Split(new[] { ' ' }, 3)[2].Replace("\"", "");
 
                     if (!FindPlayer(player))
                         this.Players.Add(player);

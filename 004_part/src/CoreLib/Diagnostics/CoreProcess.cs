@@ -262,10 +262,11 @@ namespace CoreLib.Diagnostics
         {
             if (HasProcFs)
             {
+                // As Windows reports it: the program's full path in quotes, then the arguments.
                 string line = File.ReadAllText($"/proc/{processId}/cmdline").TrimEnd('\0');
                 if (line.Length == 0)
                     return string.Empty;
-                return string.Join(" ", line.Split('\0').Select(arg => arg.Length == 0 || arg.Contains(" ") ? "\"" + arg + "\"" : arg));
+                return "\"" + ReadLink($"/proc/{processId}/exe") + "\"" + string.Concat(line.Split('\0').Skip(1).Select(arg => " " + (arg.Length == 0 || arg.Contains(" ") ? "\"" + arg + "\"" : arg)));
             }
 
             using (ManagementObject process = GetWmiInfo(processId))
@@ -278,15 +279,18 @@ namespace CoreLib.Diagnostics
         private static string ReadCurrentDirectory(int processId)
         {
             if (HasProcFs)
-            {
-                byte[] buffer = new byte[4096];
-                long length = readlink($"/proc/{processId}/cwd", buffer, (IntPtr)buffer.Length).ToInt64();
-                if (length < 0)
-                    throw new IOException("Cannot read the directory of process " + processId, Marshal.GetLastWin32Error());
-                return Encoding.UTF8.GetString(buffer, 0, (int)length);
-            }
+                return ReadLink($"/proc/{processId}/cwd");
 
             return processId == Process.GetCurrentProcess().Id ? Environment.CurrentDirectory : null;
+        }
+
+        private static string ReadLink(string path)
+        {
+            byte[] buffer = new byte[4096];
+            long length = readlink(path, buffer, (IntPtr)buffer.Length).ToInt64();
+            if (length < 0)
+                throw new IOException("Cannot read " + path, Marshal.GetLastWin32Error());
+            return Encoding.UTF8.GetString(buffer, 0, (int)length);
         }
 
         [DllImport("libc", SetLastError = true)]

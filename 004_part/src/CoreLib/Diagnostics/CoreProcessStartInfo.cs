@@ -20,8 +20,8 @@ namespace CoreLib.Diagnostics
     public class CoreProcessStartInfo : SharedLib.ItemBase, ICoreProcessStartInfo
     {
         private string fileName;
-        private string arguments;
-        private string workingDirectory;
+        private string arguments = string.Empty;
+        private string workingDirectory = string.Empty;
         private bool createNoWindow;
         private bool waitForTermination;
 

@@ -45,7 +45,7 @@ namespace NetLib
 
         protected override int InternalSendTo(byte[] buffer, int offset, int size, SocketFlags socketFlags, ref EndPoint remoteEp)
         {
-            return Count(Socket.SendTo(buffer, offset, size, socketFlags, remoteEp), buffer, offset, size);
+            return Count(Socket.SendTo(buffer, offset, size, socketFlags, remoteEp), buffer, offset, size, remoteEp);
         }
 
         protected override int ReceiveInternal(byte[] buffer, int offset, int size, SocketFlags socketFlags)
@@ -145,10 +145,10 @@ namespace NetLib
             }
         }
 
-        private int Count(int sent, byte[] buffer, int offset, int size)
+        private int Count(int sent, byte[] buffer, int offset, int size, EndPoint sentTo = null)
         {
             BytesSent += (ulong)sent;
-            var endpoint = Socket.RemoteEndPoint ?? Socket.LocalEndPoint;
+            var endpoint = sentTo ?? Socket.RemoteEndPoint ?? Socket.LocalEndPoint;
             if (endpoint != null)
                 RaiseDataSentEvent(endpoint, buffer);
             return sent;
