@@ -39,9 +39,13 @@ namespace SkinBase
 
         private void OnClientLoginStateChange(object sender, UserEventArgs args)
         {
-            if (args.State == LoginState.LoggedIn || args.State == LoginState.NotLogedIn)
+            if (args.State == LoginState.LoggedIn)
             {
-                this.Visibility = args.State == LoginState.LoggedIn ? Visibility.Collapsed : Visibility.Visible;
+                this.Visibility = Visibility.Collapsed;
+            }
+            else if (args.State == LoginState.NotLogedIn)
+            {
+                this.Visibility = Visibility.Visible;
             }
         }
     }
