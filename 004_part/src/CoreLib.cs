@@ -46,7 +46,7 @@ namespace CoreLib.Diagnostics
         public SharedLib.Dispatcher.IMessageDispatcher Dispatcher
         {
             get { return dispatcher; }
-            internal set {  dispatcher = value; }
+            set {  dispatcher = value; }
         }
 
         /// <summary>

@@ -31,8 +31,7 @@ namespace Enterprise.Tests
 
                 var (client, _) = DispatcherTests.DispatcherPair(null, null, new ProcessCommandParser());
                 var remote = new RemoteCoreProcess(child);
-                // The library sets the dispatcher of the processes it hands out; its setter is internal.
-                typeof(RemoteCoreProcess).GetProperty("Dispatcher").SetValue(remote, client);
+                remote.Dispatcher = client;
                 Assert.Equal(local.FileName, remote.MainModule.FileName);
                 Assert.Equal(local.BaseAddress, remote.MainModule.BaseAddress);
 
