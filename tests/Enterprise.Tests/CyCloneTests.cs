@@ -65,10 +65,16 @@ namespace Enterprise.Tests
                 for (var entry = context.FindFirstInfo(); entry != null; entry = context.FindNextInfo())
                     names.Add(entry.Name);
             Assert.Equal(new[] { ".", "..", "x" }, names.OrderBy(n => n, StringComparer.Ordinal));
+            using (var context = new cyDirectoryInfo(root).GetEnumerationContext("*.none"))
+                Assert.Null(context.FindFirstInfo());
 
             var drive = new cyDirectoryInfo(root).GetRootInfo();
             Assert.True(drive.IsReady && drive.TotalSize >= drive.AvailableFreeSpace && drive.AvailableFreeSpace > 0 && drive.ClusterSize > 0);
             Assert.Contains(cyDrive.GetDrives(), d => d.Name == drive.Name);
+            Assert.True(new cyDirectoryInfo(drive.Name).IsRoot && !new cyDirectoryInfo(root).IsRoot);
+            Environment.SetEnvironmentVariable("CYCLONE_SHARE", root.Substring(1).Replace('/', '\\'));
+            var share = new cyDriveInfo(@"\\%CYCLONE_SHARE%");
+            Assert.True(share.DriveType == DriveType.Network && share.TotalSize == drive.TotalSize && share.ClusterSize > 0);
 
             var junction = Path.Combine(root, "j");
             cyDirectory.JunctionCreate(junction, Path.Combine(root, "x"), false);
@@ -118,6 +124,7 @@ namespace Enterprise.Tests
             Assert.False(cyPath.IsRootPath(@"C:\x") || cyPath.IsRootPath(@"\\srv\share\f"));
             Assert.True(cyPath.PathEquals(@"c:\Dir", @"C:\dir\") && cyPath.IsValidDriveLetter(@"c:\"));
             Assert.Equal(Path.Combine("/dest", "sub"), cyPath.GetDestinationPath("/dest", "/sub"));
+            Assert.True(HandleManager.IsSystemPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "x")));
         }
 
         [Fact]
@@ -176,6 +183,13 @@ namespace Enterprise.Tests
             Assert.Equal(plain.ToArray(), read);
             cached.Flush();
             Assert.Equal(plain.ToArray(), backing.ToArray());
+
+            cached.Seek(0, SeekOrigin.End);
+            cached.Write(data, 0, 100);
+            Assert.Equal(plain.Length + 100, cached.Seek(0, SeekOrigin.End));
+            Assert.Equal(plain.Length + 90, cached.Seek(-10, SeekOrigin.Current));
+            cached.Close();
+            cached.Dispose();
         }
 
         [Fact]
@@ -256,6 +270,10 @@ namespace Enterprise.Tests
             installer.Install(ref reboot);
             Assert.True(installer.IsInstalled && installer.IsSameVersion);
             Assert.False(reboot);
+            File.Copy(typeof(Assert).Assembly.Location, driver, true);
+            Assert.False(installer.IsSameVersion);
+            installer.Install(ref reboot);
+            Assert.True(installer.IsSameVersion);
             installer.Uninstall(ref reboot);
             Assert.False(installer.IsInstalled);
             File.Delete(driver);

@@ -360,25 +360,25 @@ namespace CyClone.Core
 			}
 
 			// Test for Windows path
-			if (Environment.GetFolderPath(Environment.SpecialFolder.Windows).StartsWith(path))
+			if (path.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.Windows)))
 			{
 				return true;
 			}
 
 			// Test for system path
-			if (Environment.GetFolderPath(Environment.SpecialFolder.System).StartsWith(path))
+			if (path.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.System)))
 			{
 				return true;
 			}
 
 			// Test for system x86 path
-			if (Environment.GetFolderPath(Environment.SpecialFolder.SystemX86).StartsWith(path))
+			if (path.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86)))
 			{
 				return true;
 			}
 
 			// Test for application data path
-			if (Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData).StartsWith(path))
+			if (path.StartsWith(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData)))
 			{
 				return true;
 			}

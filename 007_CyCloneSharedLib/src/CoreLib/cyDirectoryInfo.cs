@@ -70,7 +70,7 @@ namespace CyClone.Core
 
         public virtual Boolean IsRoot
         {
-            get { return Path.IsPathRooted(FullName); }
+            get { return cyPath.IsRootPath(FullName); }
         }
 
         public Boolean IsCurrentOrParent

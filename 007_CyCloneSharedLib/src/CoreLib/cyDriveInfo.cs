@@ -34,10 +34,10 @@ namespace CyClone.Core
                 this.IsReady = true;
                 this.Name = tempPath;
                 this.DriveFormat = "SMB";
-                if (!Kernel32.GetDiskFreeSpaceEx(path, out this.availableFreeSpace, out this.totalSize, out this.totalFreeSpace))
+                if (!Kernel32.GetDiskFreeSpaceEx(tempPath, out this.availableFreeSpace, out this.totalSize, out this.totalFreeSpace))
                     throw new System.ComponentModel.Win32Exception();
                 UInt32 n, s, f, t;
-                if (!Kernel32.GetDiskFreeSpace(path, out s, out n, out f, out t))
+                if (!Kernel32.GetDiskFreeSpace(tempPath, out s, out n, out f, out t))
                     throw new System.ComponentModel.Win32Exception();
                 this.ClusterSize = n * s;
             }

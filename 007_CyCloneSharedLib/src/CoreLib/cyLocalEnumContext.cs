@@ -30,9 +30,9 @@ namespace CyClone.Core
             if(IsOpen)
                 throw new InvalidOperationException("Enumeration has already been started");
             this.SearchHandle = Kernel32.FindFirstFile(@"\\?\"+ SearchPathName, out findData);
-            if (SearchHandle == new IntPtr(-1))
+            if (SearchHandle == new IntPtr(-1) && Marshal.GetLastWin32Error() != 2) //2 == file not found
                 throw new Win32Exception();
-            else if (SearchHandle == new IntPtr(-2))
+            else if (SearchHandle == new IntPtr(-1))
                 return false;
             else
                 return true;

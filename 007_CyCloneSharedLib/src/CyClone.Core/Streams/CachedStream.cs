@@ -454,7 +454,7 @@ namespace CyClone.Streams
 			{
 				if (IsClosed)
 				{
-					throw new ArgumentException("Cached stream is already closed.");
+					return;
 				}
 
 				try
@@ -502,10 +502,11 @@ namespace CyClone.Streams
 		{
 			lock (threadLock)
 			{
+				position += origin == SeekOrigin.Current ? this.Position : origin == SeekOrigin.End ? this.Length : 0;
 				if (!IsInPosition(position) || !IsCachedPositionValid())
 				{
 					//Seek base stream for real
-					this.Position = BaseStream.Seek(position, origin);
+					this.Position = BaseStream.Seek(position, SeekOrigin.Begin);
 				}
 
 				return this.Position;

@@ -48,7 +48,7 @@ namespace CyClone.Drivers
         }
 
         /// <summary>
-        /// Determines if the RawDisk driver exists.
+        /// Determines if the RawDisk driver is installed in the version of the driver file.
         /// </summary>
         /// <returns>True if the same version; otherwise false.</returns>
         protected override bool IsLatestVersion()
@@ -62,7 +62,7 @@ namespace CyClone.Drivers
                 bool driverExists = false;
                 DDISK_SERVICE_STATUS status = new DDISK_SERVICE_STATUS();
                 RawDisk.CRawDisk.GetDriverStatus(ProductName, ref driverExists, ref high, ref low, status);
-                return driverExists;
+                return driverExists && high == ((fileInfo.FileMajorPart << 16) | fileInfo.FileMinorPart) && low == ((fileInfo.FileBuildPart << 16) | fileInfo.FilePrivatePart);
             }
             throw new FileNotFoundException("Driver file does not exists.",DriverFileName);
         }

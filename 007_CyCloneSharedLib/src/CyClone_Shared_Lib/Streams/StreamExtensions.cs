@@ -96,7 +96,7 @@ namespace CyClone.Streams
 
             byte[] buffer = new byte[hashBlockSize];
             int read = 0;
-            int pointer = 0;
+            long pointer = 0;
             while ((read = self.ReadExact(buffer, hashBlockSize, ctoken)) > 0)
             {
                 ctoken.ThrowIfCancellationRequested();
