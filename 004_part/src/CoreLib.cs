@@ -547,6 +547,15 @@ namespace CoreLib.Diagnostics
                     Trace.WriteLine($"ProcessTrace:StopEvent:GetPropertyValue {ex}");
                 }
 
+                try
+                {
+                    code = unchecked((int)Convert.ToUInt32(e.NewEvent.GetPropertyValue("ExitStatus")));
+                }
+                catch (Exception ex)
+                {
+                    Trace.WriteLine($"ProcessTrace:StopEvent:GetPropertyValue {ex}");
+                }
+
                 CoreProcess process = new CoreProcess(true, code, ppid, pid, name, session, DateTime.MinValue, exitTime);
                 this.OnProcessExit(process);
             }

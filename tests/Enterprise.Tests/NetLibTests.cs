@@ -58,6 +58,15 @@ namespace Enterprise.Tests
             client.Close();
             Assert.True(disconnected.Wait(5000));
             Assert.False(server.IsConnected);
+
+            // a negative length header ends the connection like a closed stream
+            (client, server) = ConnectedPair();
+            disconnected.Reset();
+            server.EndpointDisconnected += sender => disconnected.Set();
+            server.Receive();
+            client.Socket.Send(BitConverter.GetBytes(-1));
+            Assert.True(disconnected.Wait(5000));
+            client.Close();
         }
 
         [Fact]
@@ -105,6 +114,9 @@ namespace Enterprise.Tests
             Assert.Same(stream, changes[0].NewConnection);
             Assert.Same(stream, changes[2].OldConnection);
             Assert.Same(replacement, changes[2].NewConnection);
+
+            network.Initialize();
+            Assert.False(network.IsNetworkInitialized);
         }
     }
 }

@@ -62,7 +62,8 @@ namespace SharedControlsLib
                     Application app = new Application();
                 }
 
-                Application.Current.Resources.MergedDictionaries.Add( Application.LoadComponent( new Uri( "SharedControlsLib;component/Themes/Generic.xaml", UriKind.Relative ) ) as ResourceDictionary );
+                if ( null == Application.Current.Resources["starTemplate"] )
+                    Application.Current.Resources.MergedDictionaries.Add( Application.LoadComponent( new Uri( "SharedControlsLib;component/Themes/Generic.xaml", UriKind.Relative ) ) as ResourceDictionary );
 
                 star.Template = Application.Current.Resources["starTemplate"] as ControlTemplate;
                 star.Click += ( (RatingControl)sender ).OnChecked;

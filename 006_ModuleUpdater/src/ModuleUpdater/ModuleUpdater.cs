@@ -120,7 +120,7 @@ namespace ModuleUpdater {
                 }
 
                 // If the update was unsucessful, the original executable still exists so we can restart it
-                if(System.IO.File.Exists(this.OldFileName)) {
+                if(exited && System.IO.File.Exists(this.OldFileName)) {
                     Console.Clear();
                     Console.WriteLine("STARTING PROCESS");
                     System.Diagnostics.Process.Start(this.OldFileName, this.ExecutableArgs);

@@ -71,6 +71,8 @@ namespace Win32API.Modules
                         Win32.ThrowLastWin32Exception();
                     }
                     //  Fetch
+                    MsiCloseHandle(hRecord);
+                    hRecord = 0;
                     if (MsiViewFetch(hView, out hRecord) != Win32.ERROR_SUCCESS)
                     {
                         Win32.ThrowLastWin32Exception();

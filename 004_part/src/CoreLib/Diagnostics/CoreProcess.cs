@@ -77,7 +77,7 @@ namespace CoreLib.Diagnostics
 
             this.id = process.Id;
             this.name = process.ProcessName;
-            this.hasExited = process.HasExited;
+            this.hasExited = TryRead(processId => process.HasExited, this.id, false);
             try
             {
                 this.sessionId = process.SessionId;
@@ -193,7 +193,8 @@ namespace CoreLib.Diagnostics
         public static ManagementObject GetWmiInfo(int processId)
         {
             using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Process WHERE ProcessId = " + processId))
-                return searcher.Get().Cast<ManagementObject>().FirstOrDefault();
+            using (var processes = searcher.Get())
+                return processes.Cast<ManagementObject>().FirstOrDefault();
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace SkinBase
             catch (MissingMethodException)
             {
             }
-            System.Windows.Application.Current.Resources.Add("_VIDEO_STORY_BOARD", videoStoryBoard);
+            System.Windows.Application.Current.Resources["_VIDEO_STORY_BOARD"] = videoStoryBoard;
             this.InitializeComponent();
             ClientInstance.Instance.LoginStateChange += this.OnClientLoginStateChange;
         }

@@ -83,6 +83,14 @@ namespace SkinBase
                     {
                         outAnimation.SetValue(Storyboard.TargetProperty, this.logged_in);
                     }
+                    if (args.OldState == LoginState.LoggingIn)
+                    {
+                        outAnimation.SetValue(Storyboard.TargetProperty, this.logging_in);
+                    }
+                    if (args.OldState == LoginState.Failed)
+                    {
+                        outAnimation.SetValue(Storyboard.TargetProperty, this.login_failed);
+                    }
                     inAnimation.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(500.0));
                     outAnimation.Begin();
                     inAnimation.Begin();

@@ -330,19 +330,20 @@ namespace ConfigurationTool.ViewModels
 
                         IntPtr cfgPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(4096);
 
-                        IntPtr handle = service.ServiceHandle.DangerousGetHandle();
+                        SafeHandle serviceHandle = service.ServiceHandle;
+                        IntPtr handle = serviceHandle.DangerousGetHandle();
                         if (AdvApi32.QueryServiceConfig(handle, cfgPtr, 4096, out dwBytesNeeded)) {
                             Structures.QUERY_SERVICE_CONFIG cfg = new Structures.QUERY_SERVICE_CONFIG();
                             Marshal.PtrToStructure(cfgPtr, cfg);
-                            Marshal.FreeHGlobal(cfgPtr);
 
                             this.StartMode = (ServiceStartMode)cfg.dwStartType;
                             this.ServiceDisplayName = cfg.lpDisplayName;
                         }
+                        Marshal.FreeHGlobal(cfgPtr);
                         this.IsInstalled = true;
                         this.ServiceStatus = service.Status;
 
-                        AdvApi32.CloseServiceHandle(handle);
+                        serviceHandle.Dispose();
                     } else {
                         this.IsInstalled = false;
                         this.ServiceStatus = ServiceControllerStatus.Stopped;

@@ -202,7 +202,7 @@ namespace NetLib
         {
             lock (NET_OP_LOCK)
             {
-                IsNetworkInitialized = !OnDeinitialize();
+                IsNetworkInitialized = !OnDeinitialize() && IsNetworkInitialized;
             }
 
         }

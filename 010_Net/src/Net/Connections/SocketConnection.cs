@@ -84,7 +84,7 @@ namespace NetLib
             {
                 while (true)
                 {
-                    if (!ReadExact(header))
+                    if (!ReadExact(header) || BitConverter.ToInt32(header, 0) < 0)
                         break;
 
                     var message = new byte[BitConverter.ToInt32(header, 0)];
@@ -147,7 +147,8 @@ namespace NetLib
 
         private int Count(int sent, byte[] buffer, int offset, int size, EndPoint sentTo = null)
         {
-            BytesSent += (ulong)sent;
+            lock (SEND_LOCK)
+                BytesSent += (ulong)sent;
             var endpoint = sentTo ?? Socket.RemoteEndPoint ?? Socket.LocalEndPoint;
             if (endpoint != null)
                 RaiseDataSentEvent(endpoint, buffer);

@@ -9,6 +9,9 @@ namespace NetFwTypeLib
     [ComImport]
     public interface INetFwAuthorizedApplications : IEnumerable
     {
+        [DispId(1)]
+        int Count { [DispId(1), MethodImpl(MethodImplOptions.InternalCall)] get; }
+
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(2)]
         void Add([In, MarshalAs(UnmanagedType.Interface)] INetFwAuthorizedApplication app);

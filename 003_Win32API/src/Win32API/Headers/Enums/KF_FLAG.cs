@@ -12,6 +12,6 @@ namespace Win32API.Headers.Shell32.Enumerations
         KF_FLAG_DONT_VERIFY = 16384,
         KF_FLAG_CREATE = 32768,
         KF_FLAG_NO_APPCONTAINER_REDIRECTION = 65536,
-        KF_FLAG_ALIAS_ONLY = 65537,
+        KF_FLAG_ALIAS_ONLY = 2147483648,
     }
 }
