@@ -77,6 +77,7 @@ namespace Enterprise.Tests
             Assert.Equal(Directory.GetFileSystemEntries(root, "*"), directory.GteFileSystemEntries("*"));
             Assert.Equal(Directory.GetFiles(root, "*", SearchOption.AllDirectories), directory.GetFiles("*", SearchOption.AllDirectories));
             Assert.Equal(30UL, directory.TotalSize);
+            Assert.Equal(10UL, cyDirectory.GetDirectorySize(root, false, client));
 
             var names = new List<string>();
             using (var context = directory.GetEnumerationContext())
@@ -189,6 +190,8 @@ namespace Enterprise.Tests
             var copy = TestHelpers.NewTempDirectory();
             HandleManager.SharesList.Add(copy, new cyAccessList { AllowAny = true, Access = FileAccess.ReadWrite });
             Directory.CreateDirectory(Path.Combine(copy, "extra"));
+            local.Destination = TestHelpers.NewTempDirectory();
+            Assert.Throws<UnauthorizedAccessException>(() => cyDirectory.GetDiffList(local.ToByteArray(), client, 20000));
             local.Destination = copy;
             local.InfoLevel |= FileInfoLevel.Extras;
             var diff = cyDirectory.GetDiffList(local.ToByteArray(), client, 20000);

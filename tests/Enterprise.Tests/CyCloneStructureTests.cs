@@ -65,6 +65,7 @@ namespace Enterprise.Tests
             Assert.Equal(2, structure.DirectoriesCount);
             Assert.Equal(20010, structure.TotalSize);
             Assert.Equal(20010UL, cyDirectory.GetDirectorySize(source, true));
+            Assert.Equal(5UL, cyDirectory.GetDirectorySize(source, false));
 
             var destination = TestHelpers.NewTempDirectory();
             new cyFileStructureSync(structure).Sync(new cyDirectoryInfo(destination), false, CancellationToken.None);
@@ -186,6 +187,19 @@ namespace Enterprise.Tests
 
             Assert.Equal(FileSyncOperation.SourceFileOpenFailed, ((FileSyncException)errors.Single()).Operation);
             Assert.Equal(2, Directory.GetFiles(target, "*", SearchOption.AllDirectories).Length);
+
+            // a file that fails once is copied on its one retry
+            var fileSync = new cyFileStructureSync(structure) { RetryCount = 1, RetryWait = 50 };
+            fileSync.Error += (sender, e) => File.WriteAllText(Path.Combine(source, "a.txt"), "alpha");
+            target = TestHelpers.NewTempDirectory();
+            fileSync.Sync(new cyDirectoryInfo(target), false, CancellationToken.None);
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "a.txt")));
+
+            // a directory that cannot be created does not stop the rest
+            target = TestHelpers.NewTempDirectory();
+            File.WriteAllText(Path.Combine(target, "sub"), "in the way");
+            new cyFileStructureSync(Scan(source)).Sync(new cyDirectoryInfo(target), false, CancellationToken.None);
+            Assert.Equal("alpha", File.ReadAllText(Path.Combine(target, "a.txt")));
         }
     }
 }

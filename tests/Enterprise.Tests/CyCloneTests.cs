@@ -124,6 +124,8 @@ namespace Enterprise.Tests
             Assert.False(cyPath.IsRootPath(@"C:\x") || cyPath.IsRootPath(@"\\srv\share\f"));
             Assert.True(cyPath.PathEquals(@"c:\Dir", @"C:\dir\") && cyPath.IsValidDriveLetter(@"c:\"));
             Assert.Equal(Path.Combine("/dest", "sub"), cyPath.GetDestinationPath("/dest", "/sub"));
+            Assert.Equal(Path.Combine("/dest", "sub", "x"), cyPath.GetDestinationPath("/dest", "//sub/x"));
+            Assert.Equal("//server/share/", cyPath.GetUpperPath("//server/share/dir"));
             Assert.True(HandleManager.IsSystemPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "x")));
         }
 

@@ -206,7 +206,7 @@ namespace CyClone.Streams
 			else
 			{
 
-				WriteOperation.SendUpdate(new object[] { rbuffer, offset, count });
+				WriteOperation.SendUpdate(new object[] { rbuffer, 0, count });
 				WriteOperation.WaitUpdateEx();
 			}
 		}

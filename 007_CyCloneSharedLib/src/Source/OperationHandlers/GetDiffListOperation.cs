@@ -33,6 +33,9 @@ namespace CyClone.Operations
                         new cyDirectoryInfo(Environment.ExpandEnvironmentVariables(
                             SourceStructure.Destination), true);
 
+                    HandleManager.SharesList.VerifyAccess(destination.FullName,
+                        FileAccess.Read, Dispatcher);
+
                     RaiseStarted();
                     AbortHandle = SourceStructure.BeginCompare(destination);
 

@@ -28,7 +28,7 @@ namespace CyClone.Operations
                         FileAccess.Read, Dispatcher);
 
                     ulong size =
-                        HandleManager.GetFolderSize(folder, true);
+                        HandleManager.GetFolderSize(folder, GetParameterAt<bool>(2));
 
                     RaiseCompleted(size);
                 }

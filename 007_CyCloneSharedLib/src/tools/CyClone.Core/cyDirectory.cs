@@ -273,7 +273,7 @@ namespace CyClone.Core {
             var _infoLevel = FileInfoLevel.UntilDirAttrs | FileInfoLevel.Size;
             var _structure = new cyStructure(path);
             _structure.InfoLevel = _infoLevel;
-            _structure.Get();
+            _structure.Get(recursive);
             foundStructure = _structure;
             return (ulong)_structure.TotalSize;
          }
@@ -398,7 +398,7 @@ namespace CyClone.Core {
                 // e.g., IO exception code 32 (sharing violation), continue for a while then give up
                 catch (Win32Exception _err)
                 {
-                    if (i <= 0)
+                    if (i <= 1)
                         throw;
                     // 145 ERROR_DIR_NOT_EMPTY
                     if (i > 0 & _err.NativeErrorCode == 145)

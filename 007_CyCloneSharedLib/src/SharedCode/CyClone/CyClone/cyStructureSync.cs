@@ -134,7 +134,7 @@ namespace CyClone.Core
                     hashTable = source.HashTable[id].Keys.ToArray();
                 }
 
-                for (var i = RetryCount > 0 ? RetryCount - 1 : 0; i >= 0; i--)
+                for (var i = RetryCount; i >= 0; i--)
                 {
                     var syncCompleted = false;
 

@@ -32,7 +32,7 @@ namespace CyClone.Core
 			}
 
 			if( Path.IsPathRooted ( destination ) ) {
-				destination = destination.Remove ( 0, 1 );
+				destination = destination.Remove ( 0, Path.GetPathRoot ( destination ).Length ).TrimStart ( Path.DirectorySeparatorChar );
 			}
 
 			Path.GetFullPath ( destination );
@@ -370,7 +370,7 @@ namespace CyClone.Core
 			for( int i = 0 ; i < splitted.Length - 1 ; i++ ) {
 				collection[ i ] = splitted[ i ] + Path.DirectorySeparatorChar;
 			}
-			return Path.Combine ( collection );
+			return path.Substring ( 0, path.Length - path.TrimStart ( Path.DirectorySeparatorChar ).Length ) + Path.Combine ( collection );
 		}
 
 		/// <summary>

@@ -133,21 +133,25 @@ namespace CyClone.Core
 
 				foreach( var dir in sourceStructure.GetDirectories() ) {
 					cToken.ThrowIfCancellationRequested ();
-					CurrentFile = dir;
+					try {
+						CurrentFile = dir;
 
-					//Create destination directory
-					var destDir = destination.GetChildDirectoryInfo ( dir.RelativePath );
-					if( !destDir.Exists ) {
-						destDir.Create ();
-					}
+						//Create destination directory
+						var destDir = destination.GetChildDirectoryInfo ( dir.RelativePath );
+						if( !destDir.Exists ) {
+							destDir.Create ();
+						}
 
-					//Update attributes
-					cyFile.CopyAttributes ( dir, destDir );
-					SubstractLeft ();
-					RaiseProgressEvent ();
+						//Update attributes
+						cyFile.CopyAttributes ( dir, destDir );
+						SubstractLeft ();
+						RaiseProgressEvent ();
 
-					if( substractSource ) {
-						sourceStructure.Remove ( dir );
+						if( substractSource ) {
+							sourceStructure.Remove ( dir );
+						}
+					} catch( Exception ex ) {
+						RaiseOrThrowErrorEvent ( ex );
 					}
 				}
 
@@ -169,7 +173,7 @@ namespace CyClone.Core
 							offsets = sourceStructure.HashTable[ id ].Keys.ToArray ();
 						}
 
-						for( int retry = this.RetryCount > 0 ? this.RetryCount - 1 : 0; retry >= 0; retry-- ) {
+						for( int retry = this.RetryCount; retry >= 0; retry-- ) {
 							try {
 								SyncFile ( file, destFile, offsets, blockSize, cToken );
 								break;
