@@ -73,6 +73,15 @@ namespace Enterprise.Tests
             Assert.Equal(new[] { 1 }, mirror.Categories.Select(c => c.ID));
             Assert.Empty(mirror.Applications);
             Assert.Same(newer, mirror.DeploymentProfiles.Single());
+
+            var maker = new SharedLib.Applications.Enterprise { ID = 3 };
+            var made = NewApplication(11, 1);
+            made.Developer = made.Publisher = 3;
+            container.Add(maker);
+            container.Add(made);
+            container.Remove(maker);
+            Assert.Same(games, made.Container);
+            Assert.Empty(container.GetApplicationsByEnterprise(3));
         }
 
         [Fact]

@@ -92,6 +92,7 @@ namespace Enterprise.Tests
             application.Execute(null);
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(folder, "ran")));
             new SharedLib.Tasks.Task { TaskType = SharedLib.Tasks.TaskType.Application, StartInfo = new CoreLib.Diagnostics.CoreProcessStartInfo { FileName = "true" } }.Execute(null);
+            Assert.Equal(" -k netsvcs", SharedLib.Tasks.CoreProcessExtensions.StripProcessName(@"C:\Windows\system32\svchost.exe -k netsvcs", @"C:\Windows\system32\svchost.exe"));
 
             var key = @"Software\EnterpriseTests\Task" + Guid.NewGuid().ToString("N");
             var script = new SharedLib.Tasks.Task

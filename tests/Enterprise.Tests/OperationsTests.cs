@@ -137,6 +137,10 @@ namespace Enterprise.Tests
             operation.Update(1, full.Width / 4, full.Height / 2, 50);
             var small = Image.FromStream(new MemoryStream((byte[])((object[])states.Take().Data)[0]));
             Assert.Equal(new Size(full.Width / 4, full.Height / 4), small.Size);
+            operation.Update(1, full.Width / 4);
+            Assert.Equal(small.Size, Image.FromStream(new MemoryStream((byte[])((object[])states.Take().Data)[0])).Size);
+            operation.Update(1, 0, full.Height / 4);
+            Assert.Equal(small.Size, Image.FromStream(new MemoryStream((byte[])((object[])states.Take().Data)[0])).Size);
             operation.Release();
         }
     }

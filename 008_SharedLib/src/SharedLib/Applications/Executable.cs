@@ -137,9 +137,9 @@ namespace SharedLib.Applications
             }
             else if (reference is SharedLib.Applications.PersonalUserFile)
             {
-                foreach (var file in this.PersonalUserFiles)
+                lock (this.PersonalUserFiles)
                 {
-                    lock (this.PersonalUserFiles)
+                    foreach (var file in this.PersonalUserFiles)
                     {
                         if (file.ID == reference.ID)
                         {

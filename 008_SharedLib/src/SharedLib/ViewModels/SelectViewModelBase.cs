@@ -276,7 +276,8 @@ namespace SharedLib.ViewModels
             if (!IsSelectedLast)
             {
                 var index = ItemsOfType<object>().IndexOf(SelectedItem);
-                SelectedItem = Items[index + 1];
+                if (index < Items.Count - 1)
+                    SelectedItem = Items[index + 1];
             }
 
         }
@@ -286,7 +287,8 @@ namespace SharedLib.ViewModels
             if (!IsSelectedFirst)
             {
                 var index = ItemsOfType<object>().IndexOf(SelectedItem);
-                SelectedItem = Items[index - 1];
+                if (index > 0)
+                    SelectedItem = Items[index - 1];
             }
         }
 

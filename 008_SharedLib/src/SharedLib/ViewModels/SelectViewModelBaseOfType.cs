@@ -278,7 +278,8 @@ namespace SharedLib.ViewModels
                 BindingOperations.AccessCollection(Items, () =>
                 {
                     var index = Items.IndexOf(SelectedItem);
-                    SelectedItem = Items[index + 1];
+                    if (index < Items.Count - 1)
+                        SelectedItem = Items[index + 1];
                 }, false);
             }
         }
@@ -290,7 +291,8 @@ namespace SharedLib.ViewModels
                 BindingOperations.AccessCollection(Items, () =>
                 {
                     var index = Items.IndexOf(SelectedItem);
-                    SelectedItem = Items[index - 1];
+                    if (index > 0)
+                        SelectedItem = Items[index - 1];
                 }, false);
             }
         }

@@ -60,6 +60,7 @@ namespace SharedLib.ViewModels
 			set
 			{
 				SetProperty(ref children, value);
+				ChildrenView = null;
 			}
 		}
 

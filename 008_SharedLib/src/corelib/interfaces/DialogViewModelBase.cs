@@ -174,8 +174,8 @@ namespace SharedLib.ViewModels
                     {
                         var screenWidth = SystemParameters.PrimaryScreenWidth;
                         var screenHeight = SystemParameters.PrimaryScreenHeight;
-                        var w = ViewCore.Width;
-                        var h = ViewCore.Height;
+                        var w = ViewCore.ActualWidth;
+                        var h = ViewCore.ActualHeight;
 
                         ViewCore.Left = screenWidth / 2 - w / 2;
                         ViewCore.Top = screenHeight / 2 - h / 2;

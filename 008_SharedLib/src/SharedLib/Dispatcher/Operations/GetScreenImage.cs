@@ -89,7 +89,7 @@ namespace SharedLib.Dispatcher.Operations
 						if (((height > desiredHeight) & (width > desiredWidth))) {
 							
 							double imageRatio = (double)width / (double)height;
-							double desiredRatio = (double)desiredWidth / (double)desiredHeight;
+							double desiredRatio = desiredHeight == 0 ? 0 : desiredWidth == 0 ? double.MaxValue : (double)desiredWidth / (double)desiredHeight;
 							if (imageRatio > desiredRatio) {
 								
 								double scale = (double)width / (double)desiredWidth;
@@ -100,6 +100,7 @@ namespace SharedLib.Dispatcher.Operations
 							}
 							bmp = CoreLib.Imaging.Imaging.Resize (bmp, desiredHeight, desiredWidth);
 							data = CoreLib.Imaging.Imaging.DrawingBitmapToByte (bmp, compression);
+							bmp.Dispose ();
 						}
 					}
 					RaiseOperationUpdate (data);

@@ -64,7 +64,7 @@ namespace SharedLib.Tasks
             try
             {
                 if (executionLock == null)
-                    executionLock = new object();
+                    Interlocked.CompareExchange(ref executionLock, new object(), null);
                 lock (executionLock)
                 {
                     if (TaskType == TaskType.Notification)
@@ -443,6 +443,8 @@ namespace SharedLib.Tasks
             if (!string.IsNullOrWhiteSpace(commandLine))
             {
                 commandLine = commandLine.Replace("\"" + processFileName + "\"", string.Empty);
+                if (processFileName != null && commandLine.StartsWith(processFileName, StringComparison.OrdinalIgnoreCase))
+                    commandLine = commandLine.Substring(processFileName.Length);
                 return commandLine;
             }
             return string.Empty;

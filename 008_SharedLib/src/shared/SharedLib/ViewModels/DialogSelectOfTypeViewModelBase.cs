@@ -98,7 +98,13 @@ namespace SharedLib.ViewModels
         }
         protected virtual void OnCancelCommand(object parameter)
         {
-            ViewCore.DialogResult = false;
+            try
+            {
+                ViewCore.DialogResult = false;
+            }
+            catch(InvalidOperationException)
+            {
+            }
             ViewCore.Close();
         }
         protected virtual bool OnCanAcceptCommand(object parameter)
@@ -107,7 +113,13 @@ namespace SharedLib.ViewModels
         }
         protected virtual void OnAcceptCommand(object parameter)
         {
-            ViewCore.DialogResult = true;
+            try
+            {
+                ViewCore.DialogResult = true;
+            }
+            catch(InvalidOperationException)
+            {
+            }
             ViewCore.Close();
         }
         protected override void OnResetCommands()
@@ -138,8 +150,8 @@ namespace SharedLib.ViewModels
                     {
                         var screenWidth = SystemParameters.PrimaryScreenWidth;
                         var screenHeight = SystemParameters.PrimaryScreenHeight;
-                        var w = ViewCore.Width;
-                        var h = ViewCore.Height;
+                        var w = ViewCore.ActualWidth;
+                        var h = ViewCore.ActualHeight;
 
                         ViewCore.Left = screenWidth / 2 - w / 2;
                         ViewCore.Top = screenHeight / 2 - h / 2;

@@ -271,11 +271,11 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 			{
 				foreach (ApplicationProfile profile in Applications.Where(x => x.Developer == oldItem.ID))
 				{
-					profile.Container = null;
+					profile.Developer = 0;
 				}
 				foreach (ApplicationProfile profile in Applications.Where(x => x.Publisher == oldItem.ID))
 				{
-					profile.Container = null;
+					profile.Publisher = 0;
 				}
 
 				Enterprises.Remove(oldItem);

@@ -236,7 +236,8 @@ namespace SharedLib.ViewModels
 				{
 					if (CurrentDialogWindow != null)
 					{
-						CurrentDialogWindow.DataContext = null;
+						if (ValidationErrors.Count == 0)
+							CurrentDialogWindow.DataContext = null;
 						CurrentDialogWindow.DialogResult = result;
 					}
 				}));
