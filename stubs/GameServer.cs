@@ -1,9 +1,11 @@
 // Stand-in for a game server's UDP query port, as ServerQueryLib queries it: answers GameSpy's \status\,
-// Source's and GoldSrc's A2S_INFO, Quake 3 / Call of Duty's getstatus and Doom 3's getInfo in each game's reply
-// format, with the name, map and players it is started with. Listens on 127.0.0.1 at a free port.
+// GameSpy3's challenge and query, Source's and GoldSrc's A2S_INFO, Quake 3 / Call of Duty's getstatus and Doom 3's
+// getInfo in each game's reply format, with the name, map and players it is started with. Listens on 127.0.0.1 at a
+// free port.
 namespace Enterprise.Stubs
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Net;
@@ -17,6 +19,8 @@ namespace Enterprise.Stubs
         private readonly string name, map;
         private readonly string[] players;
         private readonly bool goldSrc;
+        private readonly int challenge = new Random().Next(int.MinValue, int.MaxValue);
+        private int queries;
 
         public GameServer(string name, string map, bool goldSrc, params string[] players)
         {
@@ -38,15 +42,15 @@ namespace Enterprise.Stubs
                 for (;;)
                 {
                     var from = new IPEndPoint(IPAddress.Any, 0);
-                    byte[] reply = Answer(udp.Receive(ref from));
-                    if (reply.Length > 0)
-                        udp.Send(reply, reply.Length, from);
+                    foreach (byte[] reply in Answer(udp.Receive(ref from)))
+                        if (reply.Length > 0)
+                            udp.Send(reply, reply.Length, from);
                 }
             }
             catch (Exception e) when (e is SocketException || e is ObjectDisposedException) { }
         }
 
-        private byte[] Answer(byte[] request)
+        private IEnumerable<byte[]> Answer(byte[] request)
         {
             string text = Encoding.ASCII.GetString(request.SkipWhile(b => b == 0xFF).ToArray());
             var reply = new MemoryStream();
@@ -58,10 +62,12 @@ namespace Enterprise.Stubs
             }
             if (text.StartsWith("\\status\\"))
             {
-                Put($"\\gamename\\ut\\hostname\\{name}\\mapname\\{map}\\numplayers\\{players.Length}\\maxplayers\\16", false);
-                for (int i = 0; i < players.Length; i++)
-                    Put($"\\player_{i}\\{players[i]}\\frags_{i}\\{i}", false);
-                Put("\\final\\\\queryid\\1.1", false);
+                // as Unreal Tournament does: the server's keys, then each player in a packet of its own, numbered under one query id
+                string[] packets = new[] { $"\\gamename\\ut\\hostname\\{name}\\mapname\\{map}\\numplayers\\{players.Length}\\maxplayers\\16" }
+                    .Concat(players.Select((p, i) => $"\\player_{i}\\{p}\\frags_{i}\\{i}")).ToArray();
+                packets[packets.Length - 1] += "\\final\\";
+                int query = ++queries;
+                return packets.Select((p, i) => Encoding.ASCII.GetBytes($"{p}\\queryid\\{query}.{i + 1}")).ToArray();
             }
             else if (text.StartsWith("TSource Engine Query") && goldSrc)
             {
@@ -74,8 +80,8 @@ namespace Enterprise.Stubs
             {
                 w.Write(-1);
                 w.Write(new byte[] { (byte)'I', 17 });
-                Put(name); Put(map); Put("cstrike"); Put("Counter-Strike: Source");
-                w.Write((short)240);
+                Put(name); Put(map); Put("tf"); Put("Team Fortress");
+                w.Write((short)440);
                 w.Write(new byte[] { (byte)players.Length, 16, 0, (byte)'d', (byte)'l', 0, 1 });
                 Put("1.0.0.0");
             }
@@ -101,7 +107,26 @@ namespace Enterprise.Stubs
                 w.Write((byte)32);
                 w.Write(0); // OS mask
             }
-            return reply.ToArray();
+            else if (request.Length >= 7 && request[0] == 0xFE && request[1] == 0xFD)
+            {
+                // GameSpy3: the challenge in ASCII digits; a query that returns it (big-endian) gets one packet of the
+                // split format, with the server's keys when it asks for them
+                if (request[2] != 9 && (request.Length < 15 || IPAddress.NetworkToHostOrder(BitConverter.ToInt32(request, 7)) != challenge))
+                    return new byte[0][];
+                w.Write(request, 2, 5); // type and the client's session id
+                if (request[2] == 9)
+                    Put(challenge.ToString());
+                else
+                {
+                    Put("splitnum");
+                    w.Write(new byte[] { 0x80, 0 });
+                    if (request[11] == 0xFF)
+                        foreach (string s in new[] { "hostname", name, "mapname", map, "numplayers", players.Length.ToString(), "maxplayers", "16" })
+                            Put(s);
+                    Put("");
+                }
+            }
+            return new[] { reply.ToArray() };
         }
     }
 }

@@ -12,7 +12,7 @@ namespace ServerQueryLib
             if (string.IsNullOrEmpty(instance)) return false;
             bool result;
             if (bool.TryParse(instance, out result)) return result;
-            return false;
+            return instance == "1";
         }
 
         public static int IntParse(this string instance)
@@ -50,18 +50,17 @@ namespace ServerQueryLib
                 Dictionary<object, string> dict = new Dictionary<object, string>();
                 foreach (FieldInfo fi in ((Type)value).GetMembers(BindingFlags.Public | BindingFlags.Static))
                 {
+                    bool supported = true;
                     foreach (object o in fi.GetCustomAttributes(false))
                     {
                         if (o.GetType() == typeof(ServerSupportedAttribute))
                         {
-                            if (!((ServerSupportedAttribute)o).Supported) continue;
-                        }
-                        else
-                        {
-                            System.ComponentModel.DescriptionAttribute[] da = (System.ComponentModel.DescriptionAttribute[])fi.GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
-                            dict.Add(Enum.Parse((Type)value, fi.Name), da.Length > 0 ? da[0].Description : fi.Name);
+                            supported = ((ServerSupportedAttribute)o).Supported;
                         }
                     }
+                    if (!supported) continue;
+                    System.ComponentModel.DescriptionAttribute[] da = (System.ComponentModel.DescriptionAttribute[])fi.GetCustomAttributes(typeof(System.ComponentModel.DescriptionAttribute), false);
+                    dict.Add(Enum.Parse((Type)value, fi.Name), da.Length > 0 ? da[0].Description : fi.Name);
                 }
                 return dict;
             }

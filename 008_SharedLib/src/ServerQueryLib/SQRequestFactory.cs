@@ -61,7 +61,7 @@ namespace ServerQueryLib
                             if (ChallengeResponse == null) return null;
                             if (ChallengeResponse[0] == 9)
                             {
-                                int challenge = BitConverter.ToInt32(ChallengeResponse, 5);
+                                int challenge = (int)long.Parse(Encoding.ASCII.GetString(ChallengeResponse, 5, Array.IndexOf(ChallengeResponse, (byte)0, 5) - 5));
                                 if (challenge < 0)
                                     challenge = (int)(4294967296L - Math.Abs(challenge));
 
@@ -126,7 +126,7 @@ namespace ServerQueryLib
                         case ServerRequestType.Players:
                             return new byte[] { 127, 255, 255, 255, 112, 108, 97, 121, 101, 114, 115 };
                         case ServerRequestType.Rules:
-                            return new byte[] { 127, 255, 255, 255, 112, 108, 97, 121, 101, 114, 115 };
+                            return new byte[] { 127, 255, 255, 255, 114, 117, 108, 101, 115 };
                         case ServerRequestType.Status:
                             return new byte[] { 127, 255, 255, 255, 115, 116, 97, 116, 117, 115 };
                     }

@@ -218,7 +218,7 @@ namespace ServerQueryLib
             set
             {
                 isPasswordProtected = value;
-                RaisePropertyChanged("PasswordProtected");
+                RaisePropertyChanged("IsPasswordProtected");
             }
         }
         //  Currently playing map(sv_map)
@@ -244,6 +244,7 @@ namespace ServerQueryLib
             set
             {
                 version = value;
+                RaisePropertyChanged("Version");
             }
         }
         //  Minimum Client Version (minclient)
@@ -269,7 +270,7 @@ namespace ServerQueryLib
             set
             {
                 isMod = value;
-                RaisePropertyChanged("isMod");
+                RaisePropertyChanged("IsMod");
             }
         }
         //  Determines If This Is A Dedicated-Server(bisdedicated)
@@ -295,7 +296,7 @@ namespace ServerQueryLib
             set
             {
                 isRanked = value;
-                RaisePropertyChanged("isRanked");
+                RaisePropertyChanged("IsRanked");
             }
         }
         //  Operating System
@@ -321,7 +322,7 @@ namespace ServerQueryLib
             set
             {
                 isPunkBuster = value;
-                RaisePropertyChanged("PunkBuster");
+                RaisePropertyChanged("IsPunkBuster");
             }
         }
         //  Anonymous(si_anonymous)
@@ -334,7 +335,7 @@ namespace ServerQueryLib
             set
             {
                 isAllowAnonymous = value;
-                RaisePropertyChanged("Anonymous");
+                RaisePropertyChanged("IsAnonymous");
             }
         }
         //  Time taken in ms for a ping request made to the server. 
@@ -388,7 +389,7 @@ namespace ServerQueryLib
             set
             {
                 isAntiCheat = value;
-                RaisePropertyChanged("AntiCheat");
+                RaisePropertyChanged("IsAntiCheat");
             }
         }
         //  Determines if ANTI-LAG is enabled
@@ -401,7 +402,7 @@ namespace ServerQueryLib
             set
             {
                 isAntiLag = value;
-                RaisePropertyChanged("AntiLag");
+                RaisePropertyChanged("IsAntiLag");
             }
         }
         //  Determines if FRIENDLY FIRE(team damage) is enabled(solider_friendly_fire)
@@ -414,7 +415,7 @@ namespace ServerQueryLib
             set
             {
                 isFriendlyFire = value;
-                RaisePropertyChanged("FriendlyFire");
+                RaisePropertyChanged("IsFriendlyFire");
             }
         }
         //  Determines if VOICE is enabled
@@ -427,7 +428,7 @@ namespace ServerQueryLib
             set
             {
                 isVoice = value;
-                RaisePropertyChanged("isVoiceEnabled");
+                RaisePropertyChanged("IsVoiceEnabled");
             }
         }
         //  Fill in the choice of server for accurate results
@@ -452,10 +453,14 @@ namespace ServerQueryLib
                 Socket TestSocket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 try
                 {
-                    if (IpAddress != null & Port != 0)
-                        TestSocket.Connect(IpAddress, Port);
+                    if (IpAddress != null & QueryPort != 0)
+                        TestSocket.Connect(IpAddress, QueryPort);
                     if (TestSocket.Connected)
-                        return true;
+                    {
+                        TestSocket.ReceiveTimeout = ResponseTimeout;
+                        TestSocket.Send(CreateRequest(Protocol == ServerProtocol.GameSpy3 ? ServerRequestType.Challenge : ServerRequestType.Status));
+                        return TestSocket.Receive(new byte[65536]) > 0;
+                    }
                 }
                 catch
                 {
@@ -541,7 +546,7 @@ namespace ServerQueryLib
         {
             get
             {
-                return mQueryTimer.Interval;
+                return QueryTimer.Interval;
             }
             set
             {
@@ -606,6 +611,7 @@ namespace ServerQueryLib
             set
             {
                 mstringHostname = value;
+                ipAddress = null;
                 RaisePropertyChanged("Hostname");
             }
         }
@@ -1060,7 +1066,7 @@ namespace ServerQueryLib
                 for (int i = 1; i <= ResponseArray.GetUpperBound(0); i = i + 2)
                 {
                     //  This is a hack to get around the bf42 duplicate queryid problem
-                    if ((this.Responses.Contains(ResponseArray[i])) == false | ResponseArray[i] == "queryid")
+                    if ((this.Responses.Contains(ResponseArray[i])) == false)
                         this.Responses.Add(ResponseArray[i + 1], ResponseArray[i], null, null);
                 }
 
@@ -1110,7 +1116,7 @@ namespace ServerQueryLib
                     this.Responses.Add(this.GetString(ref Response, ref StartIndex), "description", null, null);
 
                     //  App ID
-                    this.Responses.Add(Convert.ToInt16(Response[StartIndex]), "appid", null, null); StartIndex += 2;
+                    this.Responses.Add(BitConverter.ToInt16(Response, StartIndex), "appid", null, null); StartIndex += 2;
 
                     //  Num Players
                     this.Responses.Add(Convert.ToInt32(Response[StartIndex]), "numplayers", null, null); StartIndex++;
@@ -1141,7 +1147,7 @@ namespace ServerQueryLib
                 {
                     // GoldSource Engine Response
                     this.Responses.Clear();
-                    int StartIndex = 6;
+                    int StartIndex = 5;
                     //  Server Protocol
                     this.Responses.Add(Response[5], "protocol", null, null);
 
@@ -1194,10 +1200,10 @@ namespace ServerQueryLib
                         this.Responses.Add(this.GetString(ref Response, ref StartIndex), "unused", null, null);
 
                         //  Mod Version
-                        this.Responses.Add(Convert.ToInt32(Response[StartIndex]), "modversion", null, null); StartIndex += 4;
+                        this.Responses.Add(BitConverter.ToInt32(Response, StartIndex), "modversion", null, null); StartIndex += 4;
 
                         //  Mod Size
-                        this.Responses.Add(Convert.ToInt32(Response[StartIndex]), "modsize", null, null); StartIndex += 4;
+                        this.Responses.Add(BitConverter.ToInt32(Response, StartIndex), "modsize", null, null); StartIndex += 4;
 
                         //  Server Only
                         this.Responses.Add(Convert.ToInt32(Response[StartIndex]), "svonly", null, null); StartIndex++;
@@ -1233,7 +1239,7 @@ namespace ServerQueryLib
                         player = new Player();
                         player.Index = Convert.ToInt32(Response[StartIndex]); StartIndex++;
                         player.Name = this.GetString(ref Response, ref StartIndex);
-                        player.Frags = Convert.ToInt32(Response[StartIndex]); StartIndex = StartIndex + 4;
+                        player.Frags = BitConverter.ToInt32(Response, StartIndex); StartIndex = StartIndex + 4;
 
                         //  Time needs to be converted
                         TimeSpan ObjPlayerTimeOn = TimeSpan.FromSeconds(BitConverter.ToSingle(Response, StartIndex));
@@ -1247,13 +1253,14 @@ namespace ServerQueryLib
                 {
                     // Rules response
                     this.Responses.Clear();
-                    int StartIndex = 6;
+                    int StartIndex = 7;
 
-                    this.Responses.Add(Convert.ToInt32(Response[5]), "totalrules", null, null);
+                    this.Responses.Add(Convert.ToInt32(BitConverter.ToInt16(Response, 5)), "totalrules", null, null);
 
                     while (StartIndex < (Response.Length - 1))
                     {
-                        this.mcollResponses.Add(this.GetString(ref Response, ref StartIndex), this.GetString(ref Response, ref StartIndex), null, null);
+                        string RuleName = this.GetString(ref Response, ref StartIndex);
+                        this.mcollResponses.Add(this.GetString(ref Response, ref StartIndex), RuleName, null, null);
                     }
                 }
 
@@ -1482,7 +1489,7 @@ namespace ServerQueryLib
                                 switch (tempServerProtocol)
                                 {
                                     case ServerProtocol.GameSpy:
-                                        string strTemp = System.Text.Encoding.ASCII.GetString(Response);
+                                        string strTemp = System.Text.Encoding.ASCII.GetString(RecieveBuffer, 0, Count);
                                         string[] arrTemp = strTemp.Split('\\');
                                         if (arrTemp[arrTemp.Length - 2] == "queryid" & objLastIds.Contains(arrTemp[arrTemp.Length - 1]) == false)
                                         {
@@ -1520,6 +1527,8 @@ namespace ServerQueryLib
 
                                             Response = new byte[1];
                                         }
+                                        else
+                                            booQueryTwo = false;
 
                                         break;
                                     default:
@@ -1704,9 +1713,19 @@ namespace ServerQueryLib
         //  Query the server and set the values currently in the timer events
         private void mQueryTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            Query();
-            DoPing();
-            SetInfo();
+            //  Skip the tick while the previous one is still querying
+            if (!System.Threading.Monitor.TryEnter(sender))
+                return;
+            try
+            {
+                Query();
+                DoPing();
+                SetInfo();
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(sender);
+            }
         }
     }
 }
