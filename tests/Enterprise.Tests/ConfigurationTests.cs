@@ -2,11 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Runtime.Serialization;
 using CyClone;
 using ICSharpCode.SharpZipLib.Core;
 using Microsoft.Win32;
 using SharedLib.Configuration;
 using SharedLib.Deployment;
+using SharedLib.Management;
 using SharedLib.Plugins;
 using TransformLib.Encryption;
 using Win32API.Headers.Shlobj.Defenitions;
@@ -93,6 +95,9 @@ namespace Enterprise.Tests
             Assert.Throws<ArgumentException>(() => loaded.Get<int>("NoSuchSetting"));
             Assert.Throws<ArgumentException>(() => new ServiceSettings().SaveSettings());
             Assert.Throws<FileNotFoundException>(() => SharedSettings.FromFile<ServiceSettings>(settings.FilePath + ".missing"));
+
+            File.WriteAllBytes(settings.FilePath, TransformLib.Transformation.Serialize(new Uri("http://cafe/")));
+            Assert.Throws<SerializationException>(() => SharedSettings.FromFile<ServiceSettings>(settings.FilePath));
         }
 
         [Fact]
@@ -152,6 +157,18 @@ namespace Enterprise.Tests
             settings.IpAddress = "not an address";
             Assert.False(settings.IsValid);
             Assert.Null(new ConnectionSettings { ServerPort = 1 }.Endpoint);
+            Assert.Equal(new IPEndPoint(IPAddress.Loopback, 44966), new ConnectionSettings { Hostname = "localhost", ServerPort = 44966 }.Endpoint);
+        }
+
+        [Fact]
+        public void VariableDataContractRoundTrip()
+        {
+            var serializer = new DataContractSerializer(typeof(Variable));
+            var stream = new MemoryStream();
+            serializer.WriteObject(stream, new Variable { Name = "GAMES", Value = @"C:\Games" });
+            stream.Position = 0;
+            var loaded = (Variable)serializer.ReadObject(stream);
+            Assert.Equal(("GAMES", @"C:\Games", "%GAMES%"), (loaded.Name, loaded.Value, loaded.FullName));
         }
     }
 }

@@ -1,10 +1,12 @@
 using System;
 using System.Collections;
+using System.Threading;
 using IntegrationLib;
 using SharedLib.Commands;
 using SharedLib.Dispatcher;
 using SharedLib.Dispatcher.Exceptions;
 using SharedLib.Dispatcher.Operations;
+using TransformLib;
 using Xunit;
 
 namespace Enterprise.Tests
@@ -63,6 +65,12 @@ namespace Enterprise.Tests
 
             Assert.Equal(Environment.MachineName, Request(client, "name")[0]);
             Assert.Empty(Request(client, "ping"));
+
+            // a serialized command, as a peer still at protocol 0 sends it
+            var sync = client.CreateSyncOperation(CommandType.System, 10000, "name");
+            client.Send(Transformation.Serialize(sync.Command));
+            sync.WaitCompleteEx();
+            Assert.Equal(Environment.MachineName, sync.Data[0]);
         }
 
         [Theory]
@@ -114,6 +122,18 @@ namespace Enterprise.Tests
             server.DetachCurrent();
             client.Reset(OperationState.ConnectionReset);
             Assert.Throws<ConnectionLostException>(() => sync.WaitCompleteEx());
+        }
+
+        [Fact]
+        public void AsyncWaitsEndOnCancelAndAbortWaitOnLostConnection()
+        {
+            var (client, _) = DispatcherPair();
+            var update = client.CreateSyncOperation(CommandType.System, 10000, "name").WaitUpdateAsync(new CancellationTokenSource(200).Token);
+            Assert.ThrowsAny<OperationCanceledException>(() => update.GetAwaiter().GetResult());
+
+            var abort = client.CreateSyncOperation(CommandType.System, 10000, "name").AbortAsync();
+            client.Reset(OperationState.ConnectionReset);
+            Assert.Throws<ConnectionLostException>(() => abort.GetAwaiter().GetResult());
         }
     }
 }

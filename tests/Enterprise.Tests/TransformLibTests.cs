@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Security.Cryptography;
 using SHA1 = TransformLib.Encryption.SHA1;
 using ICSharpCode.SharpZipLib.Zip;
 using ProtoBuf;
+using SharedLib.Plugins;
 using TransformLib;
 using TransformLib.Compression;
 using TransformLib.Encryption;
@@ -63,6 +66,20 @@ namespace Enterprise.Tests
                 }
             }
             Assert.Equal(5555, GzipCompression.GetTotalContentLength(zip));
+
+            // written to a stream that cannot seek, the sizes follow each entry's data
+            var streamed = new UnseekableStream();
+            using (var writer = new ZipOutputStream(streamed) { IsStreamOwner = false })
+            {
+                writer.PutNextEntry(new ZipEntry("a.bin"));
+                writer.Write(Data, 0, 1234);
+            }
+            Assert.Equal(1234, GzipCompression.GetTotalContentLength(new MemoryStream(streamed.ToArray())));
+        }
+
+        class UnseekableStream : MemoryStream
+        {
+            public override bool CanSeek => false;
         }
 
         [Serializable, ProtoContract]
@@ -82,6 +99,15 @@ namespace Enterprise.Tests
 
             var proto = Transformation.ProtoDeserialize<Payload>(Transformation.ProtoSerialize(payload));
             Assert.Equal(("cafe", 7), (proto.Name, proto.Count));
+        }
+
+        [Fact]
+        public void BinaryReadsOnlyTheProductsTypes()
+        {
+            var plugins = new List<PluginConfiguration> { new PluginConfiguration { FileName = "Billing.dll" } };
+            Assert.Equal("Billing.dll", Transformation.DeSerialize<List<PluginConfiguration>>(Transformation.Serialize(plugins)).Single().FileName);
+
+            Assert.Throws<SerializationException>(() => Transformation.DeSerialize(Transformation.Serialize(new Uri("http://cafe/"))));
         }
 
         [Fact]

@@ -1,7 +1,12 @@
 namespace TransformLib
 {
     using System;
+    using System.Collections.Generic;
+    using System.Collections.ObjectModel;
     using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Runtime.Serialization;
     using System.Runtime.Serialization.Formatters.Binary;
     using System.Security.Cryptography;
     using CoreLib;
@@ -29,7 +34,7 @@ using ProtoBuf;
 	    {
 		    using (var memoryStream = new MemoryStream())
 			{
-				var binaryFormatter = new BinaryFormatter() { AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple };
+				var binaryFormatter = new BinaryFormatter() { AssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple, Binder = new TransformationBinder() };
 				memoryStream.Write(objBytes, 0, objBytes.Length);
 				memoryStream.Seek(0, SeekOrigin.Begin);
 				memoryStream.Flush();
@@ -92,6 +97,51 @@ using ProtoBuf;
                 md5.ComputeHash(fileStream);
                 return md5.Hash.ToHex(true);
             }
+        }
+    }
+
+    /// <summary>
+    /// Binds only the types that the product sends and stores: its own, primitives, strings, enums, exceptions,
+    /// a few plain framework values, and arrays and plain generic collections of these.
+    /// </summary>
+    public class TransformationBinder : SerializationBinder
+    {
+        static readonly Type[] Values = { typeof(object), typeof(string), typeof(decimal), typeof(DateTime), typeof(TimeSpan), typeof(Guid), typeof(Version), typeof(IPAddress) };
+        static readonly Type[] Collections = { typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(SortedList<,>), typeof(HashSet<>), typeof(ObservableCollection<>), typeof(ReadOnlyCollection<>) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            var type = Type.GetType(typeName + ", " + assemblyName);
+            if (type == null || !IsAllowed(type))
+                throw new SerializationException(String.Format("Type {0}, {1} may not be deserialized.", typeName, assemblyName));
+            return type;
+        }
+
+        static bool IsAllowed(Type type)
+        {
+            if (type.IsArray)
+                return IsAllowed(type.GetElementType());
+
+            if (type.IsGenericType)
+            {
+                var definition = type.GetGenericTypeDefinition();
+                var arguments = type.GetGenericArguments();
+                return arguments.All(IsAllowed) && (IsOwn(definition) || Collections.Contains(definition) || Collections.Contains(definition.DeclaringType) ||
+                    arguments.Length == 1 && (type == DefaultComparer(typeof(EqualityComparer<>), arguments[0]) || type == DefaultComparer(typeof(Comparer<>), arguments[0])));
+            }
+
+            return type.IsPrimitive || type.IsEnum || Values.Contains(type) || typeof(Exception).IsAssignableFrom(type) || IsOwn(type);
+        }
+
+        static bool IsOwn(Type type)
+        {
+            var own = typeof(Transformation).Assembly;
+            return type.Assembly == own || type.Assembly.GetReferencedAssemblies().Any(name => name.Name == own.GetName().Name);
+        }
+
+        static Type DefaultComparer(Type comparer, Type argument)
+        {
+            return comparer.MakeGenericType(argument).GetProperty("Default").GetValue(null).GetType();
         }
     }
 }

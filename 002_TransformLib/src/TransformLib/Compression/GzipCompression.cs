@@ -170,8 +170,8 @@ namespace TransformLib.Compression
                 ZipEntry theEntry;
                 while ((theEntry = zis.GetNextEntry()) != null)
                 {
-                    size += theEntry.Size;
                     zis.CloseEntry();
+                    size += theEntry.Size;
                 }
 
                 return size;

@@ -39,9 +39,9 @@ namespace SharedLib.Configuration
                     else
                     {
                         IPAddress pAddress = null;
-                        if (IPAddress.TryParse(IpAddress, out pAddress))
+                        if (string.IsNullOrWhiteSpace(IpAddress) || IPAddress.TryParse(IpAddress, out pAddress))
                         {
-                            if (pAddress.Equals(IPAddress.Any))
+                            if (pAddress == null || pAddress.Equals(IPAddress.Any))
                             {
                                 if (string.IsNullOrEmpty(Hostname))
                                 {

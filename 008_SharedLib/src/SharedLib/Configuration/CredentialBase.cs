@@ -20,6 +20,7 @@ namespace SharedLib.Configuration
             set
             {
                 mstrUsername = value;
+                idenity = null;
                 RaisePropertyChanged("Username");
             }
         }
@@ -30,6 +31,7 @@ namespace SharedLib.Configuration
             set
             {
                 mstrPassword = value;
+                idenity = null;
                 RaisePropertyChanged("Password");
             }
         }

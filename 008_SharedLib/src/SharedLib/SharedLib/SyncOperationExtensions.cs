@@ -325,6 +325,7 @@ namespace SharedLib.Dispatcher
 						ThrowTimedOut ();
 					}
 				} catch (OperationCanceledException) {
+					throw;
 				}
 				UpdateResetEvent.Reset ();
 				this.Validate ();
@@ -463,6 +464,7 @@ namespace SharedLib.Dispatcher
 		private void SetAllHandles ()
 		{
 			ReleaseResetEvent.Set ();
+			AbortResetEvent.Set ();
 			UpdateResetEvent.Set ();
 			StartResetEvent.Set ();
 			CompleteResetEvent.Set ();

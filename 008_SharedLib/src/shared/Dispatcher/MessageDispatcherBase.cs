@@ -263,6 +263,7 @@ namespace SharedLib.Dispatcher
 		{
 			IDispatcherCommand cmd = null;
 			byte[] raw = null;
+			bool isBinary = false;
 			try
 			{
 				try
@@ -305,6 +306,7 @@ namespace SharedLib.Dispatcher
 								}
 
 								cmd = CommandFromBinary(raw,BINARY_COMMAND_HEADER_SIZE);
+								isBinary = true;
 
 							break;
 							default:							
@@ -345,7 +347,7 @@ namespace SharedLib.Dispatcher
 					int cLength = 0;
 					lock (negLock)
 					{
-						if (ProtocolVersion >= 1)
+						if (isBinary)
 						{
 							
 							var reserved = BitConverter.ToInt32(raw, 4);

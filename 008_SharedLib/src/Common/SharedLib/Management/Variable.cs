@@ -60,6 +60,7 @@ namespace SharedLib.Management
                 }
                 return Name;
             }
+            private set { }
         }
 
         public VariableBase() { }

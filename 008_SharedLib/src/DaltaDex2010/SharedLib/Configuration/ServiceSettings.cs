@@ -840,7 +840,7 @@ namespace SharedLib.Configuration
             FirstRun = false;
             
             string dir = Path.GetDirectoryName(FilePath);
-            if(!Directory.Exists(dir))
+            if(!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
 
            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter xmlFormatter =
@@ -975,7 +975,7 @@ namespace SharedLib.Configuration
             if (!File.Exists(fileName))
                 throw new FileNotFoundException("Settings file not found.", fileName);
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter xmlFormatter =
-            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = new TransformLib.TransformationBinder() };
 
             using (FileStream reader = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {

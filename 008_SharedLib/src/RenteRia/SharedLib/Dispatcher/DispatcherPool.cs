@@ -445,7 +445,7 @@ namespace SharedLib.Dispatcher
                     try { dispatcher.Send(cmd); }
                     catch (SocketException)
                     {
-                        ReleaseMap[maps.Key].Remove(cmd.RequestID);
+                        lock (OP_LOCK) { ReleaseMap[maps.Key].Remove(cmd.RequestID); }
                         break;
                     }
                 }
