@@ -155,6 +155,8 @@ namespace Enterprise.Tests
             Assert.False(settings.IsValid);
             settings.ServerPort = 1;
             settings.IpAddress = "not an address";
+            Assert.Equal(IPAddress.Loopback, settings.Endpoint.Address);
+            settings.Hostname = null;
             Assert.False(settings.IsValid);
             Assert.Null(new ConnectionSettings { ServerPort = 1 }.Endpoint);
             Assert.Equal(new IPEndPoint(IPAddress.Loopback, 44966), new ConnectionSettings { Hostname = "localhost", ServerPort = 44966 }.Endpoint);

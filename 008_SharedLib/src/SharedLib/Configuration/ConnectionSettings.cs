@@ -39,7 +39,7 @@ namespace SharedLib.Configuration
                     else
                     {
                         IPAddress pAddress = null;
-                        if (string.IsNullOrWhiteSpace(IpAddress) || IPAddress.TryParse(IpAddress, out pAddress))
+                        if (IPAddress.TryParse(IpAddress, out pAddress) || !string.IsNullOrEmpty(Hostname))
                         {
                             if (pAddress == null || pAddress.Equals(IPAddress.Any))
                             {
