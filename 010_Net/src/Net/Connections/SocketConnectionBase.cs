@@ -295,11 +295,13 @@ namespace NetLib
         public virtual void Close()
         {
             Socket.Close();
+            IsConnected = false;
         }
 
         public virtual void Close(int timeOut)
         {
             Socket.Close(timeOut);
+            IsConnected = false;
         }
 
         public virtual void Connect(string ipAddress, int port)
@@ -321,6 +323,7 @@ namespace NetLib
         public virtual void Disconnect(bool reuseSocket)
         {
             Socket.Disconnect(reuseSocket);
+            IsConnected = false;
         }
 
         public virtual int Send(byte[] buffer)
