@@ -1,6 +1,7 @@
 namespace TransformLib
 {
     using System;
+    using System.Collections.Concurrent;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.IO;
@@ -108,11 +109,12 @@ using ProtoBuf;
     {
         static readonly Type[] Values = { typeof(object), typeof(string), typeof(decimal), typeof(DateTime), typeof(TimeSpan), typeof(Guid), typeof(Version), typeof(IPAddress) };
         static readonly Type[] Collections = { typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), typeof(SortedList<,>), typeof(HashSet<>), typeof(ObservableCollection<>), typeof(ReadOnlyCollection<>) };
+        static readonly ConcurrentDictionary<Type, bool> Checked = new ConcurrentDictionary<Type, bool>();
 
         public override Type BindToType(string assemblyName, string typeName)
         {
             var type = Type.GetType(typeName + ", " + assemblyName);
-            if (type == null || !IsAllowed(type))
+            if (type == null || !Checked.GetOrAdd(type, IsAllowed))
                 throw new SerializationException(String.Format("Type {0}, {1} may not be deserialized.", typeName, assemblyName));
             return type;
         }
