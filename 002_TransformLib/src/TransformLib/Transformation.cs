@@ -12,7 +12,7 @@ namespace TransformLib
     using System.Security.Cryptography;
     using CoreLib;
     using Microsoft.Win32.SafeHandles;
-using ProtoBuf;
+    using ProtoBuf;
 
     public class Transformation
     {

@@ -16,8 +16,8 @@ namespace TransformLib.Compression
             {
                 gzipOutputStream.SetLevel(level);
                 int dataLength = data.Length;
-                int num = dataLength < 8192 & dataLength > 128 ? dataLength : 8192;
-                byte[] buffer = new byte[num];
+                int bufferSize = dataLength < 8192 & dataLength > 128 ? dataLength : 8192;
+                byte[] buffer = new byte[bufferSize];
                 StreamUtils.Copy(inputStream, gzipOutputStream, buffer);
                 gzipOutputStream.Finish();
                 return outputStream.ToArray();
@@ -31,8 +31,8 @@ namespace TransformLib.Compression
             using (var gzipInputStream = new GZipInputStream(inputStream))
             {
                 int dataLength = data.Length;
-                int num = dataLength < 8192 & dataLength > 128 ? dataLength : 8192;
-                byte[] buffer = new byte[num];
+                int bufferSize = dataLength < 8192 & dataLength > 128 ? dataLength : 8192;
+                byte[] buffer = new byte[bufferSize];
                 StreamUtils.Copy(gzipInputStream, outputStream, buffer);
 
                 return outputStream.ToArray();

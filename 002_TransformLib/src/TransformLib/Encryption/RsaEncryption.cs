@@ -28,9 +28,9 @@ namespace TransformLib.Encryption
 		    }
 	    }
 
-	    public static T Decrypt<T>(byte[] data, string publicKey)
+	    public static T Decrypt<T>(byte[] data, string encryptionKey)
 	    {
-		    return (T)Transformation.DeSerialize(Decrypt(data, publicKey));
+		    return (T)Transformation.DeSerialize(Decrypt(data, encryptionKey));
 	    }
 
         public static byte[] SignData(byte[] data, string key)
