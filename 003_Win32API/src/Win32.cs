@@ -123,38 +123,38 @@ namespace Win32API
         public const int SM_CYSCREEN = 1;
 
 
-        public static uint BIF_RETURNONLYFSDIRS = Convert.ToUInt32(0x0001);
-        public static uint BIF_DONTGOBELOWDOMAIN = Convert.ToUInt32(0x0002);
-        public static uint BIF_STATUSTEXT = Convert.ToUInt32(0x0004);
-        public static uint BIF_RETURNFSANCESTORS = Convert.ToUInt32(0x0008);
-        public static uint BIF_EDITBOX = Convert.ToUInt32(0x0010);
-        public static uint BIF_VALIDATE = Convert.ToUInt32(0x0020);
-        public static uint BIF_NEWDIALOGSTYLE = Convert.ToUInt32(0x0040);
-        public static uint BIF_USENEWUI = Convert.ToUInt32(0x0040 + 0x0010);
-        public static uint BIF_BROWSEINCLUDEURLS = Convert.ToUInt32(0x0080);
-        public static uint BIF_BROWSEFORCOMPUTER = Convert.ToUInt32(0x1000);
-        public static uint BIF_BROWSEFORPRINTER = Convert.ToUInt32(0x2000);
-        public static uint BIF_BROWSEINCLUDEFILES = Convert.ToUInt32(0x4000);
-        public static uint BIF_SHAREABLE = Convert.ToUInt32(0x8000);
+        public static uint BIF_RETURNONLYFSDIRS = 0x0001;
+        public static uint BIF_DONTGOBELOWDOMAIN = 0x0002;
+        public static uint BIF_STATUSTEXT = 0x0004;
+        public static uint BIF_RETURNFSANCESTORS = 0x0008;
+        public static uint BIF_EDITBOX = 0x0010;
+        public static uint BIF_VALIDATE = 0x0020;
+        public static uint BIF_NEWDIALOGSTYLE = 0x0040;
+        public static uint BIF_USENEWUI = BIF_NEWDIALOGSTYLE + BIF_EDITBOX;
+        public static uint BIF_BROWSEINCLUDEURLS = 0x0080;
+        public static uint BIF_BROWSEFORCOMPUTER = 0x1000;
+        public static uint BIF_BROWSEFORPRINTER = 0x2000;
+        public static uint BIF_BROWSEINCLUDEFILES = 0x4000;
+        public static uint BIF_SHAREABLE = 0x8000;
 
-        public static uint SHGFI_ICON = Convert.ToUInt32(0x000000100);     // get icon
-        public static uint SHGFI_DISPLAYNAME = Convert.ToUInt32(0x000000200);     // get display name
-        public static uint SHGFI_TYPENAME = Convert.ToUInt32(0x000000400);     // get type name
-        public static uint SHGFI_ATTRIBUTES = Convert.ToUInt32(0x000000800);     // get attributes
-        public static uint SHGFI_ICONLOCATION = Convert.ToUInt32(0x000001000);     // get icon location
-        public static uint SHGFI_EXETYPE = Convert.ToUInt32(0x000002000);     // return exe type
-        public static uint SHGFI_SYSICONINDEX = Convert.ToUInt32(0x000004000);     // get system icon index
-        public static uint SHGFI_LINKOVERLAY = Convert.ToUInt32(0x000008000);     // put a link overlay on icon
-        public static uint SHGFI_SELECTED = Convert.ToUInt32(0x000010000);     // show icon in selected state
-        public static uint SHGFI_ATTR_SPECIFIED = Convert.ToUInt32(0x000020000);     // get only specified attributes
-        public static uint SHGFI_LARGEICON = Convert.ToUInt32(0x000000000);     // get large icon
-        public static uint SHGFI_SMALLICON = Convert.ToUInt32(0x000000001);     // get small icon
-        public static uint SHGFI_OPENICON = Convert.ToUInt32(0x000000002);     // get open icon
-        public static uint SHGFI_SHELLICONSIZE = Convert.ToUInt32(0x000000004);     // get shell size icon
-        public static uint SHGFI_PIDL = Convert.ToUInt32(0x000000008);     // pszPath is a pidl
-        public static uint SHGFI_USEFILEATTRIBUTES = Convert.ToUInt32(0x000000010);     // use passed dwFileAttribute
-        public static uint SHGFI_ADDOVERLAYS = Convert.ToUInt32(0x000000020);     // apply the appropriate overlays
-        public static uint SHGFI_OVERLAYINDEX = Convert.ToUInt32(0x000000040);     // Get the index of the overlay         
+        public static uint SHGFI_ICON = 0x000000100;     // get icon
+        public static uint SHGFI_DISPLAYNAME = 0x000000200;     // get display name
+        public static uint SHGFI_TYPENAME = 0x000000400;     // get type name
+        public static uint SHGFI_ATTRIBUTES = 0x000000800;     // get attributes
+        public static uint SHGFI_ICONLOCATION = 0x000001000;     // get icon location
+        public static uint SHGFI_EXETYPE = 0x000002000;     // return exe type
+        public static uint SHGFI_SYSICONINDEX = 0x000004000;     // get system icon index
+        public static uint SHGFI_LINKOVERLAY = 0x000008000;     // put a link overlay on icon
+        public static uint SHGFI_SELECTED = 0x000010000;     // show icon in selected state
+        public static uint SHGFI_ATTR_SPECIFIED = 0x000020000;     // get only specified attributes
+        public static uint SHGFI_LARGEICON = 0x000000000;     // get large icon
+        public static uint SHGFI_SMALLICON = 0x000000001;     // get small icon
+        public static uint SHGFI_OPENICON = 0x000000002;     // get open icon
+        public static uint SHGFI_SHELLICONSIZE = 0x000000004;     // get shell size icon
+        public static uint SHGFI_PIDL = 0x000000008;     // pszPath is a pidl
+        public static uint SHGFI_USEFILEATTRIBUTES = 0x000000010;     // use passed dwFileAttribute
+        public static uint SHGFI_ADDOVERLAYS = 0x000000020;     // apply the appropriate overlays
+        public static uint SHGFI_OVERLAYINDEX = 0x000000040;     // Get the index of the overlay         
 
 
 
