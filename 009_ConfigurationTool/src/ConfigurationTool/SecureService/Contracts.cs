@@ -1,5 +1,5 @@
 // The data and message contracts of the maker's sign-in and licence service (ICustomersService, Reference.cs and
-// _temp.cs). Only the members the clients name are declared; whatever else the service sends is kept in ExtensionData.
+// CustomersServiceClient.cs). Only the members the clients name are declared; whatever else the service sends is kept in ExtensionData.
 namespace ConfigurationTool.SecureService {
     using System.Runtime.Serialization;
     using System.ServiceModel;
