@@ -9,7 +9,7 @@ using SharedLib.Configuration;
 namespace ConfigurationTool.ViewModels
 {
     // The wizard takes its steps in the order their types stand in the assembly: the welcome step (in
-    // SetupWizzardViewModel.cs, compiled first), then these. The settings are saved on the move to the last step.
+    // SetupWizardViewModel.cs, compiled first), then these. The settings are saved on the move to the last step.
 
     [Export(typeof(IWizardItemViewModel))]
     public class DataBaseWizardItem : ValidateViewModelBase<SharedLib.Views.IView>, IWizardItemViewModel, IWizardSwitchValidate {
