@@ -230,8 +230,7 @@ namespace ConfigurationTool.ViewModels
                 ti.Installers.Add(serviceInstaller);
                 String[] cmdline = { String.Format("/assemblypath={0}", this.ServiceFilePath) };
 
-                InstallContext ctx = new InstallContext(String.Empty, cmdline);
-                ti.Context = ctx;
+                ti.Context = new InstallContext(String.Empty, cmdline);
 
                 await Task.Run(() => { ti.Install(new Hashtable()); });
 
@@ -258,8 +257,7 @@ namespace ConfigurationTool.ViewModels
 
             ti.Installers.Add(serviceInstaller);
 
-            InstallContext ctx = new InstallContext(String.Empty, new string[] { });
-            ti.Context = ctx;
+            ti.Context = new InstallContext(String.Empty, new string[] { });
 
             try {
                 this.IsAsyncExecuting = true;
@@ -321,7 +319,7 @@ namespace ConfigurationTool.ViewModels
         }
         #endregion
 
-        private void OnEvaluateService(object t) {
+        private void OnEvaluateService(object state) {
             if (Monitor.TryEnter(this.evaluateLock, 1000)) {
                 try {
                     ServiceController service = ServiceInstallerEx.GetService(this.DefaultServiceName);
@@ -331,8 +329,7 @@ namespace ConfigurationTool.ViewModels
                         IntPtr cfgPtr = System.Runtime.InteropServices.Marshal.AllocHGlobal(4096);
 
                         SafeHandle serviceHandle = service.ServiceHandle;
-                        IntPtr handle = serviceHandle.DangerousGetHandle();
-                        if (AdvApi32.QueryServiceConfig(handle, cfgPtr, 4096, out dwBytesNeeded)) {
+                        if (AdvApi32.QueryServiceConfig(serviceHandle.DangerousGetHandle(), cfgPtr, 4096, out dwBytesNeeded)) {
                             Structures.QUERY_SERVICE_CONFIG cfg = new Structures.QUERY_SERVICE_CONFIG();
                             Marshal.PtrToStructure(cfgPtr, cfg);
 
