@@ -588,7 +588,7 @@ namespace SharedLib.Configuration
         public TimeLeftWarningType TimeLeftWarningType
         {
             get { return timeLeftWarningType; }
-            set { timeLeftWarningType = timeLeftWarningType = value; RaisePropertyChanged("TimeLeftWarningType"); }
+            set { timeLeftWarningType = value; RaisePropertyChanged("TimeLeftWarningType"); }
         }
 
         /* ########################################################

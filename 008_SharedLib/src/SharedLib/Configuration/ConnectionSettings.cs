@@ -57,7 +57,7 @@ namespace SharedLib.Configuration
                                     }
                                 }
                             }
-                            if (pAddress != null && ServerPort > 0 && ServerPort <= 65535)
+                            if (pAddress != null && ServerPort > 0 && ServerPort <= IPEndPoint.MaxPort)
                             {
                                 point = new IPEndPoint(pAddress, ServerPort);
                             }

@@ -27,7 +27,7 @@ namespace SharedLib.Configuration
     #region Service
 
     /// <summary>
-    /// Represents DaltaDex2010 service settings.
+    /// Represents the service settings.
     /// </summary>
     [System.Serializable]
     [DataContract]
@@ -703,7 +703,7 @@ namespace SharedLib.Configuration
         }
 
         /// <summary>
-        /// Gets or sets tasks, configured in DaltaDex shell
+        /// Gets or sets tasks, configured in the shell
         /// </summary>
         [DataMember, XmlIgnore]
         public virtual ObservableCollection<ITask> Tasks
@@ -740,7 +740,7 @@ namespace SharedLib.Configuration
         }
 
         /// <summary>
-        /// Gets DaltaDex integration settings.
+        /// Gets the integration settings.
         /// </summary>
         [DataMember, XmlIgnore]
         public virtual IntegrationSettings Integration
@@ -843,12 +843,12 @@ namespace SharedLib.Configuration
             if(!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 Directory.CreateDirectory(dir);
 
-           System.Runtime.Serialization.Formatters.Binary.BinaryFormatter xmlFormatter =
+           System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
            new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
 
             using (FileStream writer = new FileStream(sFilePath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
             {
-                xmlFormatter.Serialize(writer, this);
+                formatter.Serialize(writer, this);
             }
 
         }
@@ -894,13 +894,11 @@ namespace SharedLib.Configuration
             {
                 if (typeof(Enum).IsAssignableFrom(property.PropertyType))
                 {
-                    object o = Enum.Parse(property.PropertyType, value);
-                    property.SetValue(this, o, null);
+                    property.SetValue(this, Enum.Parse(property.PropertyType, value), null);
                 }
                 else
                 {
-                    object o = Convert.ChangeType(value, property.PropertyType);
-                    property.SetValue(this, o, null);
+                    property.SetValue(this, Convert.ChangeType(value, property.PropertyType), null);
                 }
 
                 if(notify)
@@ -928,13 +926,11 @@ namespace SharedLib.Configuration
             {
                 if (typeof(Enum).IsAssignableFrom(property.PropertyType))
                 {
-                    object o = Enum.Parse(property.PropertyType, value.ToString());
-                    property.SetValue(this, o, null);
+                    property.SetValue(this, Enum.Parse(property.PropertyType, value.ToString()), null);
                 }
                 else
                 {
-                    object o = Convert.ChangeType(value, property.PropertyType);
-                    property.SetValue(this, o, null);
+                    property.SetValue(this, Convert.ChangeType(value, property.PropertyType), null);
                 }
 
                 if (notify)
@@ -956,8 +952,7 @@ namespace SharedLib.Configuration
             PropertyInfo property = this.GetType().GetProperty(propertyName);
             if (property != null)
             {
-                object o = property.GetValue(this, null);
-                return (T)o;
+                return (T)property.GetValue(this, null);
             }
 
             throw new ArgumentException(propertyName, "Specified property not found");
@@ -974,13 +969,13 @@ namespace SharedLib.Configuration
 
             if (!File.Exists(fileName))
                 throw new FileNotFoundException("Settings file not found.", fileName);
-            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter xmlFormatter =
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter =
             new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter() { Binder = new TransformLib.TransformationBinder() };
 
             using (FileStream reader = new FileStream(fileName, FileMode.Open, FileAccess.Read))
             {
-                 T retObj = (T) xmlFormatter.Deserialize(reader);
-                 ((SharedSettings)retObj).FilePath = fileName;
+                 T retObj = (T) formatter.Deserialize(reader);
+                 retObj.FilePath = fileName;
                  return retObj;
             }
         }
