@@ -223,7 +223,7 @@ namespace SharedLib.ViewModels
 
             lock (opLock)
             {
-                filterTimer = new Timer(OnFilterTimerCallBack, filter, SearchThrottle, -1);
+                filterTimer = new Timer(OnFilterTimerCallBack, filter, SearchThrottle, Timeout.Infinite);
             }
         }
 
@@ -231,19 +231,19 @@ namespace SharedLib.ViewModels
         {
             lock (opLock)
             {
-                string st = state as string;
+                string filterText = state as string;
                 OnAbortCurrentFilter();
 
                 foreach (Category cat in Container.Categories.OrderByDescending(cat => cat.ParentID).ToList())
                 {
-                    cat.Filter = st;
+                    cat.Filter = filterText;
 
                     var op = cat.BeginRefresh(UIDispatcher);
                     if (op != null)
                         searchOpeartions.Add(op);
                 }
                 Action<string> action = new Action<string>(OnWaitFilterCompleted);
-                action.BeginInvoke(st, new AsyncCallback(OnWaitFilterCompletedCallBack), action);
+                action.BeginInvoke(filterText, new AsyncCallback(OnWaitFilterCompletedCallBack), action);
             }
         }
 

@@ -29,8 +29,7 @@ namespace SharedLib.ViewModels
             view.MinWidth = 250;
             view.MaxWidth = 800;
             view.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            var appWindow =  Application.Current?.MainWindow;
-            view.Owner = appWindow;
+            view.Owner = Application.Current?.MainWindow;
             view.Closing += OnViewClosing;
             view.Closed += OnViewClosed;
             view.Loaded += OnViewLoaded;
@@ -142,11 +141,11 @@ namespace SharedLib.ViewModels
         {
             if(ViewCore.WindowStartupLocation == WindowStartupLocation.CenterOwner)
             {
-                var o = ViewCore.Owner;
+                var owner = ViewCore.Owner;
 
-                if(o != null)
+                if(owner != null)
                 {
-                    if(o.WindowState == WindowState.Maximized)
+                    if(owner.WindowState == WindowState.Maximized)
                     {
                         var screenWidth = SystemParameters.PrimaryScreenWidth;
                         var screenHeight = SystemParameters.PrimaryScreenHeight;
@@ -158,8 +157,8 @@ namespace SharedLib.ViewModels
                     }
                     else
                     {
-                        ViewCore.Left = o.Left + (o.Width - ViewCore.ActualWidth) / 2;
-                        ViewCore.Top = o.Top + (o.Height - ViewCore.ActualHeight) / 2;
+                        ViewCore.Left = owner.Left + (owner.Width - ViewCore.ActualWidth) / 2;
+                        ViewCore.Top = owner.Top + (owner.Height - ViewCore.ActualHeight) / 2;
                     }
                 }
 

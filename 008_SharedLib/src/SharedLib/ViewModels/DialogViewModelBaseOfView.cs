@@ -30,8 +30,7 @@ namespace SharedLib.ViewModels
             view.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             try
             {
-                var appWindow = Application.Current?.MainWindow;
-                view.Owner = appWindow;
+                view.Owner = Application.Current?.MainWindow;
             }
             catch
             {
@@ -166,11 +165,11 @@ namespace SharedLib.ViewModels
         {
             if(ViewCore.WindowStartupLocation == WindowStartupLocation.CenterOwner)
             {
-                var o = ViewCore.Owner;
+                var owner = ViewCore.Owner;
 
-                if(o != null)
+                if(owner != null)
                 {
-                    if(o.WindowState == WindowState.Maximized)
+                    if(owner.WindowState == WindowState.Maximized)
                     {
                         var screenWidth = SystemParameters.PrimaryScreenWidth;
                         var screenHeight = SystemParameters.PrimaryScreenHeight;
@@ -182,8 +181,8 @@ namespace SharedLib.ViewModels
                     }
                     else
                     {
-                        ViewCore.Left = o.Left + (o.Width - ViewCore.ActualWidth) / 2;
-                        ViewCore.Top = o.Top + (o.Height - ViewCore.ActualHeight) / 2;
+                        ViewCore.Left = owner.Left + (owner.Width - ViewCore.ActualWidth) / 2;
+                        ViewCore.Top = owner.Top + (owner.Height - ViewCore.ActualHeight) / 2;
                     }
                 }
 

@@ -436,14 +436,14 @@ namespace SharedLib.ViewModels
         /// <param name="parameter">Steuer-Parameter des Commands.</param>
         protected virtual void OnAddCommand(object parameter)
         {
-            TItemType newType = this.OnCreateNew();
-            this.OnInitializeNew(newType);
-            this.Add(newType);
+            TItemType newItem = this.OnCreateNew();
+            this.OnInitializeNew(newItem);
+            this.Add(newItem);
             if (IsValidatingNewItems)
             {
-                if (newType is IValidateViewModelBase validatable2)
+                if (newItem is IValidateViewModelBase validatable)
                 {
-                    validatable2.Validate();
+                    validatable.Validate();
                 }
             }
         }
@@ -651,7 +651,7 @@ namespace SharedLib.ViewModels
             if (lastItem != null)
             {
                 bool checkState = !lastItem.IsChecked;
-                selected.ForEach((ICheckable host) => host.IsChecked = checkState);
+                selected.ForEach((ICheckable item) => item.IsChecked = checkState);
             }
         }
         #endregion

@@ -725,11 +725,11 @@ namespace SharedLib.ViewModels
                         ModifiedItems.Add(sender, new HashSet<string>());
                     }
 
-                    var items = ModifiedItems[sender];
+                    var changedProperties = ModifiedItems[sender];
 
-                    if (!items.Contains(e.PropertyName))
+                    if (!changedProperties.Contains(e.PropertyName))
                     {
-                        items.Add(e.PropertyName);
+                        changedProperties.Add(e.PropertyName);
                     }
                 }
             }

@@ -87,22 +87,22 @@ namespace SharedLib.ViewModels
                     }
                 }
 
-                var x = selectedItem;
+                var lastSelectedItem = selectedItem;
 
-                if (x != null)
+                if (lastSelectedItem != null)
                 {
-                    if (x.Equals(value) == false)
+                    if (lastSelectedItem.Equals(value) == false)
                     {
-                        if (SelectedItems.Contains(x))
+                        if (SelectedItems.Contains(lastSelectedItem))
                         {
-                            SelectedItems.Remove(x);
+                            SelectedItems.Remove(lastSelectedItem);
                         }
                     }
                 }
 
                 SetProperty(ref selectedItem, value);
-                OnSelectedItemChangedCompleted(value, x);
-                SelectedChanged?.Invoke(this, new SelectedChangeEventArgs<TItemType>(value, x));
+                OnSelectedItemChangedCompleted(value, lastSelectedItem);
+                SelectedChanged?.Invoke(this, new SelectedChangeEventArgs<TItemType>(value, lastSelectedItem));
             }
         }
 
@@ -121,10 +121,10 @@ namespace SharedLib.ViewModels
             }
             set
             {
-                var o = items;
-                if (o != null)
+                var oldItems = items;
+                if (oldItems != null)
                 {
-                    BindingOperations.DisableCollectionSynchronization(o);
+                    BindingOperations.DisableCollectionSynchronization(oldItems);
                 }
 
                 Reset();
@@ -141,7 +141,7 @@ namespace SharedLib.ViewModels
 
                 SetProperty(ref items, value);
                 SetProperty(ref itemsView, null, "ItemsView");
-                OnItemsCollectionChanged(o, value);
+                OnItemsCollectionChanged(oldItems, value);
             }
         }
 
@@ -455,7 +455,7 @@ namespace SharedLib.ViewModels
             {
                 DetachINotifyDataErrorInfo(item);
 
-                ModifiedItems.TryRemove(item, out var x);
+                ModifiedItems.TryRemove(item, out _);
 
                 if (AddedItems.Remove(item) == false)
                 {
@@ -766,14 +766,14 @@ namespace SharedLib.ViewModels
                     }
                     else
                     {
-                        if (!ModifiedItems.TryGetValue(sender, out var y))
+                        if (!ModifiedItems.TryGetValue(sender, out var changedProperties))
                         {
-                            y = ModifiedItems.GetOrAdd(sender, new HashSet<string>());
+                            changedProperties = ModifiedItems.GetOrAdd(sender, new HashSet<string>());
                         }
 
-                        if (!y.Contains(e.PropertyName))
+                        if (!changedProperties.Contains(e.PropertyName))
                         {
-                            y.Add(e.PropertyName);
+                            changedProperties.Add(e.PropertyName);
                         }
                     }
                 }

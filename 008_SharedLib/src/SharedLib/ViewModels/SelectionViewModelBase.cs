@@ -63,7 +63,7 @@ namespace SharedLib.ViewModels
 					selectionChangedCommand = new SimpleCommand()
 					{
 						CanExecuteDelegate = x => { return true; },
-						ExecuteDelegate = x => { OnSelectionChanged((x as EventToCommandArgs).Sender, (SelectionChangedEventArgs)(object)(x as EventToCommandArgs).EventArgs); }
+						ExecuteDelegate = x => { OnSelectionChanged((x as EventToCommandArgs).Sender, (SelectionChangedEventArgs)(x as EventToCommandArgs).EventArgs); }
 					};
 				}
 
@@ -309,7 +309,7 @@ namespace SharedLib.ViewModels
 
 				selector.SelectionChanged += OnSelectionChanged;
 				Selector = selector;
-				OnSelectorLoadCompleted(e.Sender, (RoutedEventArgs)(object)e.EventArgs);
+				OnSelectorLoadCompleted(e.Sender, (RoutedEventArgs)e.EventArgs);
 			}
 		}
 

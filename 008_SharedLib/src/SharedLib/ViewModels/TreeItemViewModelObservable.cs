@@ -158,7 +158,7 @@ namespace SharedLib.ViewModels
 
 			if (updateChildren && isChecked.HasValue)
 			{
-				Children.ToList().ForEach(c => ((ITreeItemViewModel)c).SetIsChecked(isChecked, true, false));
+				Children.ToList().ForEach(c => c.SetIsChecked(isChecked, true, false));
 			}
 
 			if (updateParent && parent != null)
@@ -174,7 +174,7 @@ namespace SharedLib.ViewModels
 			bool? state = null;
 			for (int i = 0; i < Children.Count; i++)
 			{
-				bool? current = ((ITreeItemViewModel)Children[i]).IsChecked;
+				bool? current = Children[i].IsChecked;
 				if (i == 0)
 				{
 					state = current;
@@ -192,9 +192,8 @@ namespace SharedLib.ViewModels
 		{
 			foreach (ITreeItemViewModelObservable child in Children)
 			{
-                ITreeItemViewModel treeItemChild = (ITreeItemViewModel) child;
-				treeItemChild.Parent = (ITreeItemViewModel) this;
-				treeItemChild.Initialize();
+				child.Parent = this;
+				child.Initialize();
 			}
 		}
 		
