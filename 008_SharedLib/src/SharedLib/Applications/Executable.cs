@@ -53,26 +53,26 @@ namespace SharedLib.Applications
                     SharedFunctions.SetVariables(application);
                     SharedFunctions.SetVariables(this);
 
-                    String ExecutablePath = String.Empty, WorkingDirectory = String.Empty, Arguments = String.Empty;
+                    String executablePath = String.Empty, workingDirectory = String.Empty, arguments = String.Empty;
 
                     if (!String.IsNullOrWhiteSpace(this.ExecutablePath))
                     {
-                        ExecutablePath = Environment.ExpandEnvironmentVariables(this.ExecutablePath);
+                        executablePath = Environment.ExpandEnvironmentVariables(this.ExecutablePath);
                     }
 
                     if (!String.IsNullOrWhiteSpace(this.WorkingDirectory))
                     {
-                        WorkingDirectory = Environment.ExpandEnvironmentVariables(this.WorkingDirectory);
+                        workingDirectory = Environment.ExpandEnvironmentVariables(this.WorkingDirectory);
                     }
                     if (!String.IsNullOrWhiteSpace(this.Arguments))
                     {
-                        Arguments = Environment.ExpandEnvironmentVariables(this.Arguments);
+                        arguments = Environment.ExpandEnvironmentVariables(this.Arguments);
                     }
 
                     var process = new Process();
-                    process.StartInfo.FileName = ExecutablePath;
-                    process.StartInfo.WorkingDirectory = WorkingDirectory;
-                    process.StartInfo.Arguments = Arguments;
+                    process.StartInfo.FileName = executablePath;
+                    process.StartInfo.WorkingDirectory = workingDirectory;
+                    process.StartInfo.Arguments = arguments;
                     process.StartInfo.WindowStyle = WindowStyle;
                     process.StartInfo.UseShellExecute = false;
                     if (this.WindowStyle == ProcessWindowStyle.Hidden)

@@ -1045,7 +1045,7 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 	{
 		if (removeVirtual) {
 			foreach (var category in Categories.Where(c => c.ID <= 0).ToArray()) {
-				Remove(category as Category);
+				Remove(category);
 			}
 
 			foreach (var app in Applications.Where(app => app.ID <= 0).ToArray()) {
@@ -1058,8 +1058,8 @@ public class ApplicationContainer : ContainerBase, IApplicationContainer
 			c.Refresh();
 		}
 
-		foreach (var cat in Applications) {
-			cat.Container = FindCategory(cat.Category);
+		foreach (var app in Applications) {
+			app.Container = FindCategory(app.Category);
 		}
 	}
 

@@ -127,8 +127,7 @@ namespace SharedLib.Deployment
 				var arr = filter.Split(";".ToCharArray(),StringSplitOptions.RemoveEmptyEntries);
 				foreach (var val in arr) {
 					if (!string.IsNullOrWhiteSpace (val)) {
-						var f = val;
-						f = CoreLib.Wildcard.WildcardToRegex (f);
+						var f = CoreLib.Wildcard.WildcardToRegex (val);
 						if (!f.EndsWith(";")) {
 							f += ";";
 						}
