@@ -2,13 +2,14 @@ using System;
 using System.ComponentModel;
 using System.Runtime.Serialization.Json;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Threading;
 
 using SkinInterfaces;
 
 namespace SharedLib.ViewModels
 {
-    public class DialogViewModelBase<TView> : ValidateViewModelBase<TView>
+    public class DialogSelectOfTypeViewModelBase<TItemType, TView> : SelectViewModelBaseOfType<TItemType, TView>
         where TView : SharedLib.Views.IClosableView
     {
         private string              title;
@@ -19,8 +20,8 @@ namespace SharedLib.ViewModels
         private SimpleCommand<
             object,
             object>                 cancelCommand;
-
-        public DialogViewModelBase(TView view) : base(view)
+        
+        public DialogSelectOfTypeViewModelBase(TView view) : base(view)
         {
             Title = string.Empty;
             view.ResizeMode = ResizeMode.NoResize;
@@ -28,14 +29,7 @@ namespace SharedLib.ViewModels
             view.MinWidth = 250;
             view.MaxWidth = 800;
             view.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            try
-            {
-                var appWindow = Application.Current?.MainWindow;
-                view.Owner = appWindow;
-            }
-            catch
-            {
-            }
+            view.Owner = Application.Current?.MainWindow;
             view.Closing += OnViewClosing;
             view.Closed += OnViewClosed;
             view.Loaded += OnViewLoaded;
@@ -53,29 +47,26 @@ namespace SharedLib.ViewModels
                 return acceptCommand;
             }
         }
-        [IgnorePropertyModification]
-        public SimpleCommand<object, object> CancelCommand
-        {
-            get
-            {
-                if(cancelCommand == null)
-                {
-                    cancelCommand = new SimpleCommand<object, object>(OnCanCancelCommand, OnCancelCommand);
-                }
-                return cancelCommand;
-            }
-        }
-        [IgnorePropertyModification]
+		[IgnorePropertyModification]
+		public SimpleCommand<object, object> CancelCommand
+		{
+			get
+			{
+				if (cancelCommand == null)
+				{
+					cancelCommand = new SimpleCommand<object, object>(OnCanCancelCommand, OnCancelCommand);
+				}
+				return cancelCommand;
+			}
+		}
         public string Title
         {
             get => title; set { SetProperty(ref title, value); }
         }
-        [IgnorePropertyModification]
         public string IconResource
         {
             get => iconResource; protected set { SetProperty(ref iconResource, value); }
         }
-        [IgnorePropertyModification]
         public Window Owner
         {
             get => ViewCore.Owner;
@@ -84,33 +75,17 @@ namespace SharedLib.ViewModels
                 ViewCore.Owner = value;
             }
         }
-        public virtual DispatcherOperation CloseAsync()
-        {
-            return ViewCore.Dispatcher.InvokeAsync(() => Close());
-        }
         public virtual void Close()
         {
             ViewCore.Close();
-        }
-        public virtual DispatcherOperation<bool?> ShowDialogAsync()
-        {
-            return ViewCore.Dispatcher.InvokeAsync(() => ShowDialog());
         }
         public virtual bool? ShowDialog()
         {
             return ViewCore.ShowDialog();
         }
-        public virtual DispatcherOperation HideAsync()
-        {
-            return ViewCore.Dispatcher.InvokeAsync(() => Hide());
-        }
         public virtual void Hide()
         {
             ViewCore.Hide();
-        }
-        public virtual DispatcherOperation ShowAsync()
-        {
-            return ViewCore.Dispatcher.InvokeAsync(() => Show());
         }
         public void Show()
         {
@@ -166,11 +141,11 @@ namespace SharedLib.ViewModels
         {
             if(ViewCore.WindowStartupLocation == WindowStartupLocation.CenterOwner)
             {
-                var o = ViewCore.Owner;
+                var owner = ViewCore.Owner;
 
-                if(o != null)
+                if(owner != null)
                 {
-                    if(o.WindowState == WindowState.Maximized)
+                    if(owner.WindowState == WindowState.Maximized)
                     {
                         var screenWidth = SystemParameters.PrimaryScreenWidth;
                         var screenHeight = SystemParameters.PrimaryScreenHeight;
@@ -182,8 +157,8 @@ namespace SharedLib.ViewModels
                     }
                     else
                     {
-                        ViewCore.Left = o.Left + (o.Width - ViewCore.ActualWidth) / 2;
-                        ViewCore.Top = o.Top + (o.Height - ViewCore.ActualHeight) / 2;
+                        ViewCore.Left = owner.Left + (owner.Width - ViewCore.ActualWidth) / 2;
+                        ViewCore.Top = owner.Top + (owner.Height - ViewCore.ActualHeight) / 2;
                     }
                 }
 

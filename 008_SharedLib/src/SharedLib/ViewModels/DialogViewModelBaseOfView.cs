@@ -2,14 +2,13 @@ using System;
 using System.ComponentModel;
 using System.Runtime.Serialization.Json;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Threading;
 
 using SkinInterfaces;
 
 namespace SharedLib.ViewModels
 {
-    public class DialogSelectOfTypeViewModelBase<TItemType, TView> : SelectViewModelBaseOfType<TItemType, TView>
+    public class DialogViewModelBase<TView> : ValidateViewModelBase<TView>
         where TView : SharedLib.Views.IClosableView
     {
         private string              title;
@@ -20,8 +19,8 @@ namespace SharedLib.ViewModels
         private SimpleCommand<
             object,
             object>                 cancelCommand;
-        
-        public DialogSelectOfTypeViewModelBase(TView view) : base(view)
+
+        public DialogViewModelBase(TView view) : base(view)
         {
             Title = string.Empty;
             view.ResizeMode = ResizeMode.NoResize;
@@ -29,8 +28,13 @@ namespace SharedLib.ViewModels
             view.MinWidth = 250;
             view.MaxWidth = 800;
             view.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            var appWindow =  Application.Current?.MainWindow;
-            view.Owner = appWindow;
+            try
+            {
+                view.Owner = Application.Current?.MainWindow;
+            }
+            catch
+            {
+            }
             view.Closing += OnViewClosing;
             view.Closed += OnViewClosed;
             view.Loaded += OnViewLoaded;
@@ -48,26 +52,29 @@ namespace SharedLib.ViewModels
                 return acceptCommand;
             }
         }
-		[IgnorePropertyModification]
-		public SimpleCommand<object, object> CancelCommand
-		{
-			get
-			{
-				if (cancelCommand == null)
-				{
-					cancelCommand = new SimpleCommand<object, object>(OnCanCancelCommand, OnCancelCommand);
-				}
-				return cancelCommand;
-			}
-		}
+        [IgnorePropertyModification]
+        public SimpleCommand<object, object> CancelCommand
+        {
+            get
+            {
+                if(cancelCommand == null)
+                {
+                    cancelCommand = new SimpleCommand<object, object>(OnCanCancelCommand, OnCancelCommand);
+                }
+                return cancelCommand;
+            }
+        }
+        [IgnorePropertyModification]
         public string Title
         {
             get => title; set { SetProperty(ref title, value); }
         }
+        [IgnorePropertyModification]
         public string IconResource
         {
             get => iconResource; protected set { SetProperty(ref iconResource, value); }
         }
+        [IgnorePropertyModification]
         public Window Owner
         {
             get => ViewCore.Owner;
@@ -76,17 +83,33 @@ namespace SharedLib.ViewModels
                 ViewCore.Owner = value;
             }
         }
+        public virtual DispatcherOperation CloseAsync()
+        {
+            return ViewCore.Dispatcher.InvokeAsync(() => Close());
+        }
         public virtual void Close()
         {
             ViewCore.Close();
+        }
+        public virtual DispatcherOperation<bool?> ShowDialogAsync()
+        {
+            return ViewCore.Dispatcher.InvokeAsync(() => ShowDialog());
         }
         public virtual bool? ShowDialog()
         {
             return ViewCore.ShowDialog();
         }
+        public virtual DispatcherOperation HideAsync()
+        {
+            return ViewCore.Dispatcher.InvokeAsync(() => Hide());
+        }
         public virtual void Hide()
         {
             ViewCore.Hide();
+        }
+        public virtual DispatcherOperation ShowAsync()
+        {
+            return ViewCore.Dispatcher.InvokeAsync(() => Show());
         }
         public void Show()
         {
@@ -142,11 +165,11 @@ namespace SharedLib.ViewModels
         {
             if(ViewCore.WindowStartupLocation == WindowStartupLocation.CenterOwner)
             {
-                var o = ViewCore.Owner;
+                var owner = ViewCore.Owner;
 
-                if(o != null)
+                if(owner != null)
                 {
-                    if(o.WindowState == WindowState.Maximized)
+                    if(owner.WindowState == WindowState.Maximized)
                     {
                         var screenWidth = SystemParameters.PrimaryScreenWidth;
                         var screenHeight = SystemParameters.PrimaryScreenHeight;
@@ -158,8 +181,8 @@ namespace SharedLib.ViewModels
                     }
                     else
                     {
-                        ViewCore.Left = o.Left + (o.Width - ViewCore.ActualWidth) / 2;
-                        ViewCore.Top = o.Top + (o.Height - ViewCore.ActualHeight) / 2;
+                        ViewCore.Left = owner.Left + (owner.Width - ViewCore.ActualWidth) / 2;
+                        ViewCore.Top = owner.Top + (owner.Height - ViewCore.ActualHeight) / 2;
                     }
                 }
 
