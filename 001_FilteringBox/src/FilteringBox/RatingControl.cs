@@ -59,7 +59,7 @@ namespace SharedControlsLib
 
                 if ( null == Application.Current )
                 {
-                    Application app = new Application();
+                    new Application();
                 }
 
                 if ( null == Application.Current.Resources["starTemplate"] )
@@ -90,19 +90,17 @@ namespace SharedControlsLib
 
         private void OnChecked( object sender, RoutedEventArgs e )
         {
-            ToggleButton checkbox = sender as ToggleButton;
+            ToggleButton star = sender as ToggleButton;
 
-            if ( null != checkbox )
+            if ( null != star )
             {
-                int position = Children.IndexOf( checkbox ) + 1;
+                int newRating = Children.IndexOf( star ) + 1;
 
-                if ( false == checkbox.IsChecked )
+                if ( false == star.IsChecked )
                 {
                     //prevent toggling off of control
-                    checkbox.IsChecked = true;
+                    star.IsChecked = true;
                 }
-
-                int newRating = position;
 
                 if ( Rating != newRating )
                 {

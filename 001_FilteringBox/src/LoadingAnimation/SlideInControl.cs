@@ -36,7 +36,7 @@ namespace SharedControlsLib
         public double AnimationDuration
         {
             get { return (double)GetValue( AnimationDurationProperty ); }
-            set { SetValue( AnimationDurationProperty, (double)value ); }
+            set { SetValue( AnimationDurationProperty, value ); }
         }
 
         /// <summary>
@@ -46,7 +46,7 @@ namespace SharedControlsLib
         public double Acceleration
         {
             get { return (double)GetValue( AccelerationProperty ); }
-            set { SetValue( AccelerationProperty, (double)value ); }
+            set { SetValue( AccelerationProperty, value ); }
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace SharedControlsLib
         public double Deceleration
         {
             get { return (double)GetValue( DecelerationProperty ); }
-            set { SetValue( DecelerationProperty, (double)value ); }
+            set { SetValue( DecelerationProperty, value ); }
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace SharedControlsLib
         public double ExpandAnimationDelay
         {
             get { return (double)GetValue( ExpandAnimationDelayProperty ); }
-            set { SetValue( ExpandAnimationDelayProperty, (double)value ); }
+            set { SetValue( ExpandAnimationDelayProperty, value ); }
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace SharedControlsLib
         public double CollapseAnimationDelay
         {
             get { return (double)GetValue( CollapseAnimationDelayProperty ); }
-            set { SetValue( CollapseAnimationDelayProperty, (double)value ); }
+            set { SetValue( CollapseAnimationDelayProperty, value ); }
         }
 
         [System.ComponentModel.Category( "Animation" ), System.ComponentModel.Description( "Docking Position" )]

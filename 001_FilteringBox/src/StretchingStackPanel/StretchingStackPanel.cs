@@ -7,8 +7,8 @@ namespace SharedControlsLib
     {
         protected override Size MeasureOverride( Size constraint )
         {
-            var children = VisualChildrenCount;
-            var childWidth = constraint.Width > 0 ? System.Math.Max( 0, constraint.Width / children - 2 ) : 0;
+            var childCount = VisualChildrenCount;
+            var childWidth = constraint.Width > 0 ? System.Math.Max( 0, constraint.Width / childCount - 2 ) : 0;
             var childConstraint = new Size( childWidth, constraint.Height );
 
             foreach ( FrameworkElement child in Children )
