@@ -30,7 +30,7 @@ namespace SkinBase
                     Storyboard outAnimation = ((System.Windows.Media.Animation.Storyboard)this.FindResource("OutAnimation")).Clone();
                     inAnimation.SetValue(Storyboard.TargetProperty, this.logging_in);
                     outAnimation.SetValue(Storyboard.TargetProperty, this.login);
-                    inAnimation.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(500.0));
+                    inAnimation.BeginTime = TimeSpan.FromMilliseconds(500.0);
                     outAnimation.Begin();
                     inAnimation.Begin();
                 }
@@ -41,7 +41,7 @@ namespace SkinBase
                     Storyboard outAnimation = ((Storyboard)this.FindResource("OutAnimation")).Clone();
                     inAnimation.SetValue(Storyboard.TargetProperty, this.logged_in);
                     outAnimation.SetValue(Storyboard.TargetProperty, this.logging_in);
-                    inAnimation.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(500.0));
+                    inAnimation.BeginTime = TimeSpan.FromMilliseconds(500.0);
                     outAnimation.Begin();
                     inAnimation.Begin();
                 }
@@ -53,7 +53,7 @@ namespace SkinBase
                     Storyboard outAnimation = ((Storyboard)this.FindResource("OutAnimation")).Clone();
                     inAnimation.SetValue(Storyboard.TargetProperty, this.login_failed);
                     outAnimation.SetValue(Storyboard.TargetProperty, this.logging_in);
-                    inAnimation.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(500.0));
+                    inAnimation.BeginTime = TimeSpan.FromMilliseconds(500.0);
                     outAnimation.Begin();
                     inAnimation.Completed += new EventHandler(this.OnAnimationCompleted);
                     inAnimation.Begin();
@@ -65,7 +65,7 @@ namespace SkinBase
                     Storyboard outAnimation = ((Storyboard)this.FindResource("OutAnimation")).Clone();
                     inAnimation.SetValue(Storyboard.TargetProperty, this.logging_out);
                     outAnimation.SetValue(Storyboard.TargetProperty, this.logged_in);
-                    inAnimation.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(500.0));
+                    inAnimation.BeginTime = TimeSpan.FromMilliseconds(500.0);
                     outAnimation.Begin();
                     inAnimation.Begin();
                 }
@@ -91,7 +91,7 @@ namespace SkinBase
                     {
                         outAnimation.SetValue(Storyboard.TargetProperty, this.login_failed);
                     }
-                    inAnimation.BeginTime = new TimeSpan?(TimeSpan.FromMilliseconds(500.0));
+                    inAnimation.BeginTime = TimeSpan.FromMilliseconds(500.0);
                     outAnimation.Begin();
                     inAnimation.Begin();
                 }
@@ -110,8 +110,8 @@ namespace SkinBase
                 Storyboard outAnimation = ((Storyboard)this.FindResource("OutAnimation")).Clone();
                 inAnimation.SetValue(Storyboard.TargetProperty, this.login);
                 outAnimation.SetValue(Storyboard.TargetProperty, this.login_failed);
-                inAnimation.BeginTime = new TimeSpan?(TimeSpan.FromSeconds(3.5));
-                outAnimation.BeginTime = new TimeSpan?(TimeSpan.FromSeconds(3.0));
+                inAnimation.BeginTime = TimeSpan.FromSeconds(3.5);
+                outAnimation.BeginTime = TimeSpan.FromSeconds(3.0);
                 outAnimation.Begin();
                 inAnimation.Begin();
             }

@@ -19,13 +19,11 @@ namespace SkinBase
                     TimeSpan t = TimeSpan.FromSeconds(timeInSeconds);
                     if (t.TotalSeconds < 0)
                     {
-                        string answer = string.Format("-{0}h {1}m", Math.Abs((int)t.TotalHours), Math.Abs(t.Minutes));
-                        return answer;
+                        return string.Format("-{0}h {1}m", Math.Abs((int)t.TotalHours), Math.Abs(t.Minutes));
                     }
                     else
                     {
-                        string answer = string.Format("{0}h {1}m", Math.Abs((int)t.TotalHours), Math.Abs(t.Minutes));
-                        return answer;
+                        return string.Format("{0}h {1}m", Math.Abs((int)t.TotalHours), Math.Abs(t.Minutes));
                     }
                 }
             }
