@@ -44,8 +44,8 @@ namespace SkinBase
         private void UpdateStatus()
         {
             DateTime now = DateTime.Now;
-            var secondsFromStartOfTheDay = new TimeSpan(now.Hour, now.Minute, now.Second);
-            TimeBlock.Text = secondsFromStartOfTheDay.ToString();
+            var timeOfDay = new TimeSpan(now.Hour, now.Minute, now.Second);
+            TimeBlock.Text = timeOfDay.ToString();
             DateBlock.Text = DateTime.Now.ToShortDateString();
         }
 

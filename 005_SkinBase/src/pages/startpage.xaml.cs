@@ -47,29 +47,29 @@ namespace SkinBase
                     List<AppTab> tabList = new List<AppTab>();
                     foreach (XmlNode tabNode in tabsNode.ChildNodes)
                     {
-                        AppTab AppTab = new AppTab()
+                        AppTab appTab = new AppTab()
                         {
                             ProcessConfig = new ProcessConfig()
                         };
                         XmlNode DisplayNameNode = tabNode.ChildNodes[0];
                         XmlNode ProcessConfigNode = tabNode.ChildNodes[1];
-                        AppTab.DisplayName = DisplayNameNode.FirstChild.Value;
+                        appTab.DisplayName = DisplayNameNode.FirstChild.Value;
                         if (ProcessConfigNode.HasChildNodes)
                         {
                             if (ProcessConfigNode["FileName"] != null)
                             {
-                                AppTab.ProcessConfig.FileName = ProcessConfigNode["FileName"].FirstChild.Value;
+                                appTab.ProcessConfig.FileName = ProcessConfigNode["FileName"].FirstChild.Value;
                             }
                             if (ProcessConfigNode["Arguments"] != null)
                             {
-                                AppTab.ProcessConfig.Arguments = ProcessConfigNode["Arguments"].FirstChild.Value;
+                                appTab.ProcessConfig.Arguments = ProcessConfigNode["Arguments"].FirstChild.Value;
                             }
                             if (ProcessConfigNode["WorkingDirectory"] != null)
                             {
-                                AppTab.ProcessConfig.WorkingDirectory = ProcessConfigNode["WorkingDirectory"].FirstChild.Value;
+                                appTab.ProcessConfig.WorkingDirectory = ProcessConfigNode["WorkingDirectory"].FirstChild.Value;
                             }
                         }
-                        tabList.Add(AppTab);
+                        tabList.Add(appTab);
                     }
                     tabList.ForEach(x => {
                         TabItem tabitem = new TabItem();

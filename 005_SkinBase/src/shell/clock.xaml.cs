@@ -45,8 +45,8 @@ namespace SkinBase
 
         private void UpdateStatus()
         {
-            DateTime today = DateTime.Now;
-            var time = new TimeSpan(today.Hour, today.Minute, today.Second);
+            DateTime now = DateTime.Now;
+            var time = new TimeSpan(now.Hour, now.Minute, now.Second);
             TimeBlock.Text = time.ToString("hh\\:mm");
         }
 
