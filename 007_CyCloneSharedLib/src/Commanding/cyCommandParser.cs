@@ -38,7 +38,7 @@ namespace CyClone.Commanding
 					return true;
 
 				case FileOperations.CreateEnumerationContext:
-					cmd.Operation = new CreateEnumerationContext(cmd);
+					cmd.Operation = new CreateEnumerationContextOperation(cmd);
 					return true;
 
 				case FileOperations.DirectoryGetFiles:

@@ -15,26 +15,26 @@ namespace CyClone.Core
             if(String.IsNullOrWhiteSpace(fileName))
                 throw new ArgumentNullException("fileName");
 
-            String searchPath, outputPath;
+            String normalPath, searchPathName;
             if (cyPath.IsWindowsUncPath(fileName))
             {
-                searchPath = cyPath.ToNormalName(fileName);
-                outputPath = fileName;
+                normalPath = cyPath.ToNormalName(fileName);
+                searchPathName = fileName;
             }
             else if (cyPath.IsNormalUNCPath(fileName))
             {
-                searchPath = fileName;
-                outputPath = cyPath.ToUNCFileName(fileName);
+                normalPath = fileName;
+                searchPathName = cyPath.ToUNCFileName(fileName);
             }
             else
             {
-                searchPath = fileName;
-                outputPath = fileName;
+                normalPath = fileName;
+                searchPathName = fileName;
             }
-            this.FileName = searchPath;
-            this.SearchPathName = outputPath;
+            this.FileName = normalPath;
+            this.SearchPathName = searchPathName;
             
-            DirectoryName = System.IO.Path.GetDirectoryName(searchPath);
+            DirectoryName = System.IO.Path.GetDirectoryName(normalPath);
         }
         public String FileName
         {
@@ -119,9 +119,8 @@ namespace CyClone.Core
 
         protected virtual IcyFileSystemInfo ParseFindData(WIN32_FIND_DATA data)
         {
-            var outputCName = System.IO.Path.Combine(DirectoryName, data.cFileName);
-            IcyFileSystemInfo info = CreateClass(outputCName, data);
-            return info;
+            var fullName = System.IO.Path.Combine(DirectoryName, data.cFileName);
+            return CreateClass(fullName, data);
         }
 
 

@@ -219,8 +219,8 @@ namespace CyClone.Core {
         /// <param name="timeout">The timeout in milliseconds in case of a remote operation.</param>
         public static cyDiffList<int, FileInfoLevel> GetDiffList(byte[] structure, IMessageDispatcher dispatcher, int timeout)
         {
-            ISyncOperation _null = null;
-            return GetDiffList(structure, dispatcher, timeout, ref _null);
+            ISyncOperation operation = null;
+            return GetDiffList(structure, dispatcher, timeout, ref operation);
         }
 
         /// <summary>
@@ -283,8 +283,7 @@ namespace CyClone.Core {
         /// </summary>
         public static ulong GetDirectorySize(string path, bool recursive)
         {
-            IcyStructure _null = null;
-            return GetDirectorySize(path, recursive, out _null);
+            return GetDirectorySize(path, recursive, out _);
         }
 
         /// <summary>

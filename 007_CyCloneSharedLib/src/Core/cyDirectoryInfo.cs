@@ -51,20 +51,20 @@ namespace CyClone.Core
         {
             get 
             {
-                var b = true;
+                var isEmpty = true;
                var context =  GetEnumerationContext();
                var info = context.FindNextEntry();
                while (info != null)
                {
                    if (info.Name != "." & info.Name != "..")
                    {
-                       b = false; //other stuff found so not empty
+                       isEmpty = false; //other stuff found so not empty
                        break;
                    }
                     info = context.FindNextEntry();
                }
                ((IDisposable)context).Dispose();
-               return b;
+               return isEmpty;
             }
         }
 

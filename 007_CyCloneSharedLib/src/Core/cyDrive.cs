@@ -39,10 +39,10 @@ namespace CyClone.Core
         public static IcyDriveInfo GetDriveInfo(String path, IMessageDispatcher dispatcher)
         {
             dispatcher.ThrowIfInvalidDispatcher();
-            var symLink = dispatcher.CreateSyncOperation(CommandType.File, new object[] { FileOperations.GetDriveInfo, path});
-            symLink.StartEx();
-            symLink.WaitCompleteEx();
-            var info =(cyRemoteDriveInfo)((object[])symLink.Data)[0];
+            var operation = dispatcher.CreateSyncOperation(CommandType.File, new object[] { FileOperations.GetDriveInfo, path});
+            operation.StartEx();
+            operation.WaitCompleteEx();
+            var info =(cyRemoteDriveInfo)((object[])operation.Data)[0];
             info.Dispatcher = dispatcher;
             return info;
       
@@ -53,10 +53,10 @@ namespace CyClone.Core
             return Task.Factory.StartNew<IcyDriveInfo>(() =>
                 {
                     dispatcher.ThrowIfInvalidDispatcher();
-                    var symLink = dispatcher.CreateSyncOperation(CommandType.File, new object[] { FileOperations.GetDriveInfo, path });
-                    symLink.StartAsync(token).Wait(token);                    
-                    symLink.WaitCompleteAsync(token).Wait(token);
-                    var info = (cyRemoteDriveInfo)((object[])symLink.Data)[0];
+                    var operation = dispatcher.CreateSyncOperation(CommandType.File, new object[] { FileOperations.GetDriveInfo, path });
+                    operation.StartAsync(token).Wait(token);                    
+                    operation.WaitCompleteAsync(token).Wait(token);
+                    var info = (cyRemoteDriveInfo)((object[])operation.Data)[0];
                     info.Dispatcher = dispatcher;
                     return info;
                 },token);

@@ -36,10 +36,10 @@ namespace CyClone.Core
                 this.DriveFormat = "SMB";
                 if (!Kernel32.GetDiskFreeSpaceEx(tempPath, out this.availableFreeSpace, out this.totalSize, out this.totalFreeSpace))
                     throw new System.ComponentModel.Win32Exception();
-                UInt32 n, s, f, t;
-                if (!Kernel32.GetDiskFreeSpace(tempPath, out s, out n, out f, out t))
+                UInt32 bytesPerSector, sectorsPerCluster, freeClusters, totalClusters;
+                if (!Kernel32.GetDiskFreeSpace(tempPath, out sectorsPerCluster, out bytesPerSector, out freeClusters, out totalClusters))
                     throw new System.ComponentModel.Win32Exception();
-                this.ClusterSize = n * s;
+                this.ClusterSize = bytesPerSector * sectorsPerCluster;
             }
             else
             {
@@ -129,8 +129,8 @@ namespace CyClone.Core
                 this.TotalSize = (UInt64)info.TotalSize;
                 //cluster size
                 UInt32 sectorsPerCluster, bytesPerSector;
-                UInt32 f, t;
-                if (Kernel32.GetDiskFreeSpace(info.Name, out bytesPerSector, out sectorsPerCluster, out f, out t))
+                UInt32 freeClusters, totalClusters;
+                if (Kernel32.GetDiskFreeSpace(info.Name, out sectorsPerCluster, out bytesPerSector, out freeClusters, out totalClusters))
                 {
                     this.ClusterSize = sectorsPerCluster * bytesPerSector;
                 }

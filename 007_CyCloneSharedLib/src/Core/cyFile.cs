@@ -48,18 +48,18 @@ namespace CyClone.Core
 		public static FileStream Open(string fileName, FileMode Mode, FileAccess Access, FileShare Share, int BufferSize, FileOptions Options)
 		{
 			var handle = OpenHandle(fileName, Mode, Access, Share, BufferSize, Options);
-            FileAccess a = 0;
+            FileAccess streamAccess = 0;
             if ((Access & FileAccess.Write) == FileAccess.Write)
             {
                 Debug.WriteLine("create child write handle");
-                a = FileAccess.ReadWrite;
+                streamAccess = FileAccess.ReadWrite;
             }
             else
             {
-                a = FileAccess.Read;
+                streamAccess = FileAccess.Read;
             }
 
-            return new FileStream(handle, a, BufferSize, Options.HasFlag(FileOptions.Asynchronous));
+            return new FileStream(handle, streamAccess, BufferSize, Options.HasFlag(FileOptions.Asynchronous));
 		}
 		/// <summary>
 		/// Opens a file stream as specified asynchronously

@@ -68,10 +68,10 @@ namespace CyClone.Core
 		/// </returns>
 		public static bool IsValidDriveLetter ( string letter )
 		{
-			Regex regex1 = new Regex ( "^[a-zA-Z]:$" );
-			Regex regex2 = new Regex ( @"^[a-zA-Z]:\\$" );
+			Regex driveLetterRegex = new Regex ( "^[a-zA-Z]:$" );
+			Regex driveRootRegex = new Regex ( @"^[a-zA-Z]:\\$" );
 
-			return regex1.IsMatch ( letter ) | regex2.IsMatch ( letter );
+			return driveLetterRegex.IsMatch ( letter ) | driveRootRegex.IsMatch ( letter );
 		}
 
 		/// <summary>
@@ -205,12 +205,12 @@ namespace CyClone.Core
 			bool isDirectoryPath = IsDirectoryPath ( path );
 			bool validDriveName = IsValidDriveLetter ( path );
 			bool isUNCServerShare = IsUncUNCServerShare ( path ) | IsUncPath ( path );
-			bool IsDirectoryPresent = cyPath.IsDirectoryPresent ( path );
+			bool isDirectoryPresent = cyPath.IsDirectoryPresent ( path );
 			bool isRootPath = IsRootPath ( path );
 
 			if( endsWithSep & isUNCServerShare ) return false;
 
-			if( ( !IsDirectoryPresent & !endsWithSep & validDriveName ) | ( remoteOnly & !isUNCServerShare ) ) {
+			if( ( !isDirectoryPresent & !endsWithSep & validDriveName ) | ( remoteOnly & !isUNCServerShare ) ) {
 				return false;
 			}
 			return true;

@@ -160,14 +160,14 @@ namespace CyClone.Core
         {
             lock (opLock)
             {
-                var fs = new List<StreamAction>();
+                var allActions = new List<StreamAction>();
 
                 foreach (StreamAction value in this.Actions.Values)
                 {
-                    fs.Add(value);
+                    allActions.Add(value);
                 }
 
-                foreach (StreamAction value in fs)
+                foreach (StreamAction value in allActions)
                 {
                     if (!value.IsSucessfull)
                     {

@@ -423,13 +423,13 @@ namespace CyClone.Core
             var rLength = length;
 
             var data = new byte[ReadBufferSize];
-            var d = 0;
+            var read = 0;
 
             //reading the intial block
-            d = source.Read(data, 0, data.Length);
-            destination.Write(data, 0, d);
-            this.AddWritten(d);
-            rLength = length - d; // first write
+            read = source.Read(data, 0, data.Length);
+            destination.Write(data, 0, read);
+            this.AddWritten(read);
+            rLength = length - read; // first write
 
             CurrentOffset = length - rLength;
 
@@ -440,17 +440,17 @@ namespace CyClone.Core
                     return;
                 }
 
-                d = source.Read(data, 0, data.Length);
+                read = source.Read(data, 0, data.Length);
 
-                if (d == 0)
+                if (read == 0)
                 {
                     break;
                 }
 
-                rLength -= d;
+                rLength -= read;
 
-                destination.Write(data, 0, d);
-                this.AddWritten(d);
+                destination.Write(data, 0, read);
+                this.AddWritten(read);
 
                 CurrentOffset = length - rLength;
             }

@@ -16,16 +16,16 @@ namespace CyClone.Drivers
         /// </summary>
         public RawDiskInstaller()
         {
-            string subAddress = "";
+            string relativePath = "";
             if (Is64Bit())
             {
-                subAddress = @"Drivers\RawDisk\64bit\elrawdsk.sys";
+                relativePath = @"Drivers\RawDisk\64bit\elrawdsk.sys";
             }
             else
             {
-                subAddress = @"Drivers\RawDisk\32bit\elrawdsk.sys";
+                relativePath = @"Drivers\RawDisk\32bit\elrawdsk.sys";
             }
-            driverFileName = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), subAddress);
+            driverFileName = Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), relativePath);
             driverProductName = "Raw Disk File Access Driver";
         }
 

@@ -232,11 +232,11 @@ namespace CyClone.Operations
     /// Walks a directory for a RemoteEnumerationContext: started with the search path, each FindFirst or FindNext
     /// update is answered with [found, WIN32_FIND_DATA or null], CloseHandle with one element.
     /// </summary>
-    public class CreateEnumerationContext : IOperationBase
+    public class CreateEnumerationContextOperation : IOperationBase
     {
         private LocalEnumerationContext context;
 
-        public CreateEnumerationContext(IDispatcherCommand cmd) : base(cmd)
+        public CreateEnumerationContextOperation(IDispatcherCommand cmd) : base(cmd)
         {
         }
 

@@ -549,8 +549,8 @@ namespace CyClone.Streams
 			else
 			{
 				//Find boundaries
-				long mnf = long.MaxValue;
-				long mxl = long.MinValue;
+				long minStart = long.MaxValue;
+				long maxEnd = long.MinValue;
 
 
 				foreach (var buffer in buffers)
@@ -558,20 +558,20 @@ namespace CyClone.Streams
 					long sOf = buffer.Key;
 					long eOf = buffer.Key + buffer.Value.Length;
 
-					if (sOf < mnf)
+					if (sOf < minStart)
 					{
-						mnf = sOf;
+						minStart = sOf;
 					}
-					if (eOf > mxl)
+					if (eOf > maxEnd)
 					{
-						mxl = eOf;
+						maxEnd = eOf;
 					}
 
 				}
 
 				//Total unbuffered range that requires preallocation
-				long outerStart = (mnf < position ? mnf : position);
-				long outerEnd = (mxl > position + count ? mxl : position + count);
+				long outerStart = (minStart < position ? minStart : position);
+				long outerEnd = (maxEnd > position + count ? maxEnd : position + count);
 
 
 				//Buffer to save unbuffered data
@@ -668,34 +668,34 @@ namespace CyClone.Streams
 		private int BufferBlockCopy([In, Out]byte[] array, long startPosition, long endPosition, [In, Out] KeyValuePair<long, byte[]> buffer)
 		{
 			var blen = buffer.Value.Length;
-			var sOG = buffer.Key;
-			var eOG = buffer.Key + blen;
+			var blockStart = buffer.Key;
+			var blockEnd = buffer.Key + blen;
 			var buf = buffer.Value;
 
 			int startSrc = 0;
 			int startDest = 0;
 			int count = 0;
 
-			if (sOG > startPosition) //If we start copying in the middle of other block
+			if (blockStart > startPosition) //If we start copying in the middle of other block
 			{
 				startSrc = 0;
-				startDest = (int)(sOG - startPosition);
+				startDest = (int)(blockStart - startPosition);
 
 			}
-			else if (sOG == startPosition)
+			else if (blockStart == startPosition)
 			{
 				startSrc = 0;
 				startDest = 0;
 			}
 			else
 			{
-				startSrc = (int)(startPosition - sOG);
+				startSrc = (int)(startPosition - blockStart);
 				startDest = 0;
 			}
 
-			if (eOG > endPosition)
+			if (blockEnd > endPosition)
 			{
-				count = (int)(endPosition - sOG - startSrc);
+				count = (int)(endPosition - blockStart - startSrc);
 			}
 			else
 			{

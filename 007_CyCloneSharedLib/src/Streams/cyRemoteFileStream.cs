@@ -239,29 +239,29 @@ namespace CyClone.Streams
 			ReadOperation.WaitUpdateEx();
 			
 
-			int icnt = (int)((object[])ReadOperation.Data)[0];
+			int readCount = (int)((object[])ReadOperation.Data)[0];
 			byte[] array = (byte[])((object[])ReadOperation.Data)[1];
 
-			if (icnt > 0)
+			if (readCount > 0)
 			{
-				int ecn = (icnt >= count) ? count : icnt;
+				int copyCount = (readCount >= count) ? count : readCount;
 
 				if (array == null)
 				{
 					return 0;
 				}
 
-				if (ecn > array.Length)
+				if (copyCount > array.Length)
 				{
-					ecn = array.Length;
+					copyCount = array.Length;
 				}
 
-				Buffer.BlockCopy(array, 0, buffer, offset, ecn);
+				Buffer.BlockCopy(array, 0, buffer, offset, copyCount);
 
-				return ecn;
+				return copyCount;
 			}
 
-			return icnt;
+			return readCount;
 		}
 
 		private long OnSeek(long position, SeekOrigin origin)
