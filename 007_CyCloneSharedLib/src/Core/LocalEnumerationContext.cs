@@ -30,7 +30,7 @@ namespace CyClone.Core
             if(IsOpen)
                 throw new InvalidOperationException("Enumeration has already been started");
             this.SearchHandle = Kernel32.FindFirstFile(@"\\?\"+ SearchPathName, out findData);
-            if (SearchHandle == new IntPtr(-1) && Marshal.GetLastWin32Error() != 2) //2 == file not found
+            if (SearchHandle == new IntPtr(-1) && Marshal.GetLastWin32Error() != Win32Exceptions.ERROR_FILE_NOT_FOUND)
                 throw new Win32Exception();
             else if (SearchHandle == new IntPtr(-1))
                 return false;

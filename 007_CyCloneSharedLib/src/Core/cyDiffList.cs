@@ -101,17 +101,17 @@ namespace CyClone.Core
 
         public Boolean IsAttributesDiff(Int32 fileId)
         {
-            return ContainsKey(fileId) && ((FileInfoLevel)this[fileId]).HasFlag(FileInfoLevel.Attributes);
+            return ContainsKey(fileId) && this[fileId].HasFlag(FileInfoLevel.Attributes);
         }
 
         public Boolean IsTimeDiff(Int32 fileId)
         {
-            return ContainsKey(fileId) && ((((FileInfoLevel)this[fileId]).HasFlag(FileInfoLevel.TimeLastAccess) || ((FileInfoLevel)this[fileId]).HasFlag(FileInfoLevel.Modified) || ((FileInfoLevel)this[fileId]).HasFlag(FileInfoLevel.TimeCreated)));
+            return ContainsKey(fileId) && ((this[fileId].HasFlag(FileInfoLevel.TimeLastAccess) || this[fileId].HasFlag(FileInfoLevel.Modified) || this[fileId].HasFlag(FileInfoLevel.TimeCreated)));
         }
 
         public Boolean IsMissingDiff(Int32 fileId)
         {
-            return ContainsKey(fileId) && ((FileInfoLevel)this[fileId]).HasFlag(FileInfoLevel.MissingInfo);
+            return ContainsKey(fileId) && this[fileId].HasFlag(FileInfoLevel.MissingInfo);
         }
     }
 }

@@ -270,9 +270,8 @@ namespace CyClone.Core {
         /// </summary>
         public static ulong GetDirectorySize(string path, bool recursive, out IcyStructure foundStructure)
         {
-            var _infoLevel = FileInfoLevel.UntilDirAttrs | FileInfoLevel.Size;
             var _structure = new cyStructure(path);
-            _structure.InfoLevel = _infoLevel;
+            _structure.InfoLevel = FileInfoLevel.UntilDirAttrs | FileInfoLevel.Size;
             _structure.Get(recursive);
             foundStructure = _structure;
             return (ulong)_structure.TotalSize;

@@ -63,7 +63,7 @@ namespace CyClone.Core
                    }
                     info = context.FindNextEntry();
                }
-               ((IDisposable)context).Dispose();
+               context.Dispose();
                return isEmpty;
             }
         }

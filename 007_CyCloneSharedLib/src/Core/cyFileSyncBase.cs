@@ -376,7 +376,7 @@ namespace CyClone.Core
 			byte[] buffer = new byte[ preSize ];
 			try {
 				while( ( read = sourceStream.Read ( buffer, 0, preSize ) ) > 0 ) {
-					totalRead = totalRead + ( long )read;
+					totalRead = totalRead + read;
 					CurrentOffset = totalRead;
 					cToken.ThrowIfCancellationRequested ();
 

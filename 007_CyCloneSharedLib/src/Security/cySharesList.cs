@@ -221,7 +221,7 @@ namespace CyClone.Security
 
             if (!sucess)
             {
-                throw new UnauthorizedAccessException("Access denied.", new Win32Exception(0x00000005));
+                throw new UnauthorizedAccessException("Access denied.", new Win32Exception(Win32Exceptions.ERROR_ACCESS_DENIED));
             }
         }
 
