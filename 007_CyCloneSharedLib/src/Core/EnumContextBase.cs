@@ -107,7 +107,7 @@ namespace CyClone.Core
             });
         }
 
-        protected virtual IcyFileSystemInfo CreateClass(String fileName, WIN32_FIND_DATA data)
+        protected virtual IcyFileSystemInfo CreateInfo(String fileName, WIN32_FIND_DATA data)
         {
 
             if ((data.dwFileAttributes & (UInt32)System.IO.FileAttributes.Directory) == (UInt32)System.IO.FileAttributes.Directory)
@@ -120,7 +120,7 @@ namespace CyClone.Core
         protected virtual IcyFileSystemInfo ParseFindData(WIN32_FIND_DATA data)
         {
             var fullName = System.IO.Path.Combine(DirectoryName, data.cFileName);
-            return CreateClass(fullName, data);
+            return CreateInfo(fullName, data);
         }
 
 

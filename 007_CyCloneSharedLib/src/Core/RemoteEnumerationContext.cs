@@ -92,14 +92,14 @@ namespace CyClone.Core
 		}
 
 		/// <summary>
-		/// Creates a class using the fileName and data information
+		/// Creates the file or directory info using the fileName and data information
 		/// </summary>
 		/// <param name="fileName">Name of the file.</param>
 		/// <param name="data">The data.</param>
 		/// <returns>
 		///	IcyFileSystem class
 		/// </returns>
-		protected override IcyFileSystemInfo CreateClass ( string fileName, WIN32_FIND_DATA data )
+		protected override IcyFileSystemInfo CreateInfo ( string fileName, WIN32_FIND_DATA data )
 		{
 			if( ( data.dwFileAttributes & ( uint )FileAttributes.Directory ) == ( uint )FileAttributes.Directory ) {
 				return new cyRemoteDirectoryInfo ( data.ToAttributeData (), fileName, Dispatcher );

@@ -402,19 +402,19 @@ namespace CyClone.Core
 				return true;
 			}
 
-			string a1 = a;
-			string b1 = b;
+			string first = a;
+			string second = b;
 
 			if( !String.IsNullOrWhiteSpace ( a ) && !a.EndsWith ( @"\" ) ) {
-				a1 = a + @"\";
+				first = a + @"\";
 			}
 
 			if( !String.IsNullOrWhiteSpace ( b ) && !b.EndsWith ( @"\" ) ) {
-				b1 = b + @"\";
+				second = b + @"\";
 			}
 
 
-			return String.Compare ( a1, b1, true ) == 0;
+			return String.Compare ( first, second, true ) == 0;
 		}
 	}
 }

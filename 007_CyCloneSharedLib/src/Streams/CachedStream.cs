@@ -285,12 +285,12 @@ namespace CyClone.Streams
 
 				//Read from cached regions if allread available
 				SortedDictionary<long, long> unbufferedRegions;
-				int icopied = InternalRead(array, position, count, out unbufferedRegions);
-				retCount += icopied;
+				int copied = InternalRead(array, position, count, out unbufferedRegions);
+				retCount += copied;
 
 				//If unbufferedregion count is zero, then the whole buffer was loaded from cache, but some of them read from uncached areas  
 
-				if ((icopied > 0) & (icopied < count))
+				if ((copied > 0) & (copied < count))
 				{
 					foreach (KeyValuePair<long, long> region in unbufferedRegions)
 					{
@@ -300,9 +300,9 @@ namespace CyClone.Streams
 						this.Seek(readOffset);
 
 						var insertOffset = (int)(readOffset - position);
-						var idread = BaseStream.Read(array, insertOffset, (int)buffer);
-						this.Position = readOffset + idread;
-						retCount += idread;
+						var baseRead = BaseStream.Read(array, insertOffset, (int)buffer);
+						this.Position = readOffset + baseRead;
+						retCount += baseRead;
 					}
 
 					if (this.ShouldBuffer(retCount))
@@ -317,7 +317,7 @@ namespace CyClone.Streams
 				}
 
 				//Complete Uncached Regions
-				else if (icopied == 0)
+				else if (copied == 0)
 				{
 					var ret = count < ReadAheadBlockSize ? new byte[ReadAheadBlockSize] : new byte[count];
 					var retlen = count < ReadAheadBlockSize ? ReadAheadBlockSize : count;
