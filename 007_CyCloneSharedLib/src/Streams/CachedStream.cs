@@ -285,12 +285,12 @@ namespace CyClone.Streams
 
 				//Read from cached regions if allread available
 				SortedDictionary<long, long> unbufferedRegions;
-				int icopied = InternalRead(array, position, count, out unbufferedRegions);
-				retCount += icopied;
+				int copied = InternalRead(array, position, count, out unbufferedRegions);
+				retCount += copied;
 
 				//If unbufferedregion count is zero, then the whole buffer was loaded from cache, but some of them read from uncached areas  
 
-				if ((icopied > 0) & (icopied < count))
+				if ((copied > 0) & (copied < count))
 				{
 					foreach (KeyValuePair<long, long> region in unbufferedRegions)
 					{
@@ -300,9 +300,9 @@ namespace CyClone.Streams
 						this.Seek(readOffset);
 
 						var insertOffset = (int)(readOffset - position);
-						var idread = BaseStream.Read(array, insertOffset, (int)buffer);
-						this.Position = readOffset + idread;
-						retCount += idread;
+						var baseRead = BaseStream.Read(array, insertOffset, (int)buffer);
+						this.Position = readOffset + baseRead;
+						retCount += baseRead;
 					}
 
 					if (this.ShouldBuffer(retCount))
@@ -317,7 +317,7 @@ namespace CyClone.Streams
 				}
 
 				//Complete Uncached Regions
-				else if (icopied == 0)
+				else if (copied == 0)
 				{
 					var ret = count < ReadAheadBlockSize ? new byte[ReadAheadBlockSize] : new byte[count];
 					var retlen = count < ReadAheadBlockSize ? ReadAheadBlockSize : count;
@@ -549,8 +549,8 @@ namespace CyClone.Streams
 			else
 			{
 				//Find boundaries
-				long mnf = long.MaxValue;
-				long mxl = long.MinValue;
+				long minStart = long.MaxValue;
+				long maxEnd = long.MinValue;
 
 
 				foreach (var buffer in buffers)
@@ -558,20 +558,20 @@ namespace CyClone.Streams
 					long sOf = buffer.Key;
 					long eOf = buffer.Key + buffer.Value.Length;
 
-					if (sOf < mnf)
+					if (sOf < minStart)
 					{
-						mnf = sOf;
+						minStart = sOf;
 					}
-					if (eOf > mxl)
+					if (eOf > maxEnd)
 					{
-						mxl = eOf;
+						maxEnd = eOf;
 					}
 
 				}
 
 				//Total unbuffered range that requires preallocation
-				long outerStart = (mnf < position ? mnf : position);
-				long outerEnd = (mxl > position + count ? mxl : position + count);
+				long outerStart = (minStart < position ? minStart : position);
+				long outerEnd = (maxEnd > position + count ? maxEnd : position + count);
 
 
 				//Buffer to save unbuffered data
@@ -668,34 +668,34 @@ namespace CyClone.Streams
 		private int BufferBlockCopy([In, Out]byte[] array, long startPosition, long endPosition, [In, Out] KeyValuePair<long, byte[]> buffer)
 		{
 			var blen = buffer.Value.Length;
-			var sOG = buffer.Key;
-			var eOG = buffer.Key + blen;
+			var blockStart = buffer.Key;
+			var blockEnd = buffer.Key + blen;
 			var buf = buffer.Value;
 
 			int startSrc = 0;
 			int startDest = 0;
 			int count = 0;
 
-			if (sOG > startPosition) //If we start copying in the middle of other block
+			if (blockStart > startPosition) //If we start copying in the middle of other block
 			{
 				startSrc = 0;
-				startDest = (int)(sOG - startPosition);
+				startDest = (int)(blockStart - startPosition);
 
 			}
-			else if (sOG == startPosition)
+			else if (blockStart == startPosition)
 			{
 				startSrc = 0;
 				startDest = 0;
 			}
 			else
 			{
-				startSrc = (int)(startPosition - sOG);
+				startSrc = (int)(startPosition - blockStart);
 				startDest = 0;
 			}
 
-			if (eOG > endPosition)
+			if (blockEnd > endPosition)
 			{
-				count = (int)(endPosition - sOG - startSrc);
+				count = (int)(endPosition - blockStart - startSrc);
 			}
 			else
 			{

@@ -1,0 +1,6 @@
+using SharedLib.Dispatcher;
+
+namespace CyClone.Security
+{
+	public delegate void VerifyAccessDelegate(cySharesList sender, VerifyAccessEventArgs e);
+}
