@@ -119,16 +119,16 @@ namespace CoreLib.Diagnostics
             protected set { obtained = value; }
         }
 
-        private void ParseInfo(ProcessModule process)
+        private void ParseInfo(ProcessModule module)
         {
-            this.fileName = process.FileName;
-            this.moduleName = process.ModuleName;
-            this.baseAddress = process.BaseAddress.ToInt64();
-            this.entryPointAddress = process.EntryPointAddress.ToInt64();
-            this.moduleMemorySize = process.ModuleMemorySize;
-            this.description = process.FileVersionInfo.FileDescription;
-            this.companyName = process.FileVersionInfo.CompanyName;
-            this.fileVersion = process.FileVersionInfo.FileVersion;
+            this.fileName = module.FileName;
+            this.moduleName = module.ModuleName;
+            this.baseAddress = module.BaseAddress.ToInt64();
+            this.entryPointAddress = module.EntryPointAddress.ToInt64();
+            this.moduleMemorySize = module.ModuleMemorySize;
+            this.description = module.FileVersionInfo.FileDescription;
+            this.companyName = module.FileVersionInfo.CompanyName;
+            this.fileVersion = module.FileVersionInfo.FileVersion;
             this.ParseFileIcon(this.fileName);
         }
 

@@ -83,17 +83,17 @@ namespace CoreLib.Diagnostics
             get { return isEnabled; }
             set
             {
-                bool koldKsaugotame = this.isEnabled;
+                bool wasEnabled = this.isEnabled;
                 this.isEnabled = value;
 
-                if (value && !koldKsaugotame)
+                if (value && !wasEnabled)
                 {
                     this.CreateWatcher.EventArrived += StartEvent;
                     this.ExitWatcher.EventArrived += StopEvent;
                     this.CreateWatcher.Start();
                     this.ExitWatcher.Start();
                 }
-                else if (!value && koldKsaugotame)
+                else if (!value && wasEnabled)
                 {
                     this.CreateWatcher.EventArrived -= StartEvent;
                     this.ExitWatcher.EventArrived -= StopEvent;
