@@ -76,8 +76,7 @@ namespace NetLib
         {
             get
             {
-                var nicSel = NetworkInterface.GetAllNetworkInterfaces();
-                return (from nic in nicSel
+                return (from nic in NetworkInterface.GetAllNetworkInterfaces()
                         where nic.NetworkInterfaceType == NetworkInterfaceType.Ethernet
                         select nic).ToList();
             }

@@ -316,8 +316,7 @@ namespace NetLib
 
         public virtual void Connect(IPAddress address, int port)
         {
-            IPEndPoint remoteEP = new IPEndPoint(address, port);
-            ConnectInternal(remoteEP);
+            ConnectInternal(new IPEndPoint(address, port));
         }
 
         public virtual void Disconnect(bool reuseSocket)
@@ -791,13 +790,12 @@ namespace NetLib
             }
 
             // Array to hold input values
-            uint dummy = 0;
-            byte[] inOptionValues = new byte[Marshal.SizeOf(dummy) * 3];
+            byte[] inOptionValues = new byte[sizeof(uint) * 3];
 
             // Pack input into byte struct
             BitConverter.GetBytes((uint)(on ? 1 : 0)).CopyTo(inOptionValues, 0);
-            BitConverter.GetBytes((uint)time).CopyTo(inOptionValues, Marshal.SizeOf(dummy));
-            BitConverter.GetBytes((uint)interval).CopyTo(inOptionValues, Marshal.SizeOf(dummy) * 2);
+            BitConverter.GetBytes(time).CopyTo(inOptionValues, sizeof(uint));
+            BitConverter.GetBytes(interval).CopyTo(inOptionValues, sizeof(uint) * 2);
 
             // Create bytestruct for result (bytes pending on server socket)
             var outOptionValues = BitConverter.GetBytes(0);
