@@ -1,2 +1,0 @@
-// Namespaces that the code imports and that hold no type of their own.
-namespace SharedLib.ViewModels { }
