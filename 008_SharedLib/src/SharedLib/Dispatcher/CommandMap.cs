@@ -8,18 +8,18 @@ namespace SharedLib.Dispatcher
         /// <summary>
         /// Constructor.
         /// </summary>
-        /// <param name="rcId">original command Id</param>
-        /// <param name="rcsId">original command source Id</param>
-        /// <param name="rcdId">original command destination Id</param>
-        /// <param name="lcId">generated unique command Id</param>
-        /// <param name="lcsId">sender dispatcher, this dispatcher (source)</param>
-        public CommandMap(int rcId, int rcsId, int rcdId, int lcId, int lcsId)
+        /// <param name="commandId">original command Id</param>
+        /// <param name="commandSourceId">original command source Id</param>
+        /// <param name="commandDestinationId">original command destination Id</param>
+        /// <param name="localCommandId">generated unique command Id</param>
+        /// <param name="localCommandSourceId">sender dispatcher, this dispatcher (source)</param>
+        public CommandMap(int commandId, int commandSourceId, int commandDestinationId, int localCommandId, int localCommandSourceId)
         {
-            CommandId = rcId;
-            CommandSourceId = rcsId;
-            CommandDestinationId = rcdId;
-            LocalCommandId = lcId;
-            LocalCommandSourceId = lcsId;
+            CommandId = commandId;
+            CommandSourceId = commandSourceId;
+            CommandDestinationId = commandDestinationId;
+            LocalCommandId = localCommandId;
+            LocalCommandSourceId = localCommandSourceId;
         }
 
         public int CommandId { get; private set; }

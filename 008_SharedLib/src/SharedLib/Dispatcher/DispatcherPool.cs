@@ -84,22 +84,22 @@ namespace SharedLib.Dispatcher
             }
         }
 
-        static Dictionary<int, Dictionary<int, CommandMap>> releasMap;
+        static Dictionary<int, Dictionary<int, CommandMap>> releaseMap;
         static Dictionary<int, Dictionary<int, CommandMap>> ReleaseMap
         {
             get
             {
-                if (releasMap == null)
+                if (releaseMap == null)
                 {
                     lock (OP_LOCK)
                     {
-                        if (releasMap == null)
+                        if (releaseMap == null)
                         {
-                            releasMap = (new Dictionary<int, Dictionary<int, CommandMap>>());
+                            releaseMap = (new Dictionary<int, Dictionary<int, CommandMap>>());
                         }
                     }
                 }
-                return releasMap;
+                return releaseMap;
             }
         }
 
@@ -245,7 +245,7 @@ namespace SharedLib.Dispatcher
                                 destinationMap.Remove(command.RequestID);
                             }
 
-                            //check for a looof abort request (Sent from dispatcher to another dispatcher, then sent back)
+                            //check for a loop abort request (Sent from dispatcher to another dispatcher, then sent back)
                             if (releaseMap.TryGetValue(cmdMap.LocalCommandId, out CommandMap releaseCmd))
                             {
                                 releaseMap.Remove(cmdMap.LocalCommandId);

@@ -30,7 +30,7 @@ namespace SharedLib.Dispatcher
 		private int protocolVersion;
 		private int compressionLevel;
 		private int id;
-		private int command_id;
+		private int commandId;
 		private IConnection connection;
 		private List<ICommandParser> parsers;
 		private string hostName;
@@ -226,10 +226,10 @@ namespace SharedLib.Dispatcher
 			get { return protocolVersion; }
 			protected set
 			{
-				var d = protocolVersion;
+				var oldVersion = protocolVersion;
 				protocolVersion = value;
 				RaisePropertyChanged("ProtocolVersion");
-				OnProtocolChanged(d, value);
+				OnProtocolChanged(oldVersion, value);
 			}
 		}
 
@@ -241,10 +241,10 @@ namespace SharedLib.Dispatcher
 			get { return compressionLevel; }
 			protected set
 			{
-				var d = compressionLevel;
+				var oldLevel = compressionLevel;
 				compressionLevel = value;
 				RaisePropertyChanged("CompressionLevel");
-				OnCompressionLevelChanged(d, value);
+				OnCompressionLevelChanged(oldLevel, value);
 			}
 		}
 
@@ -285,8 +285,8 @@ namespace SharedLib.Dispatcher
 								{
 									throw new ArgumentException("Message data size to small");
 								}
-								var header = new byte[4];
-								Buffer.BlockCopy(raw, 0, header, 0, 4);
+								var header = new byte[PROTO_HEADER.Length];
+								Buffer.BlockCopy(raw, 0, header, 0, PROTO_HEADER.Length);
 								if (!header.UnSafeEquals(PROTO_HEADER))
 								{
 									if (raw.Length >= BINARY_SER_HEADER.Length)
@@ -365,10 +365,10 @@ namespace SharedLib.Dispatcher
 						try
 						{
 							bool isSerialized = false;
-							if (cLength > 9)
+							if (cLength > BINARY_SER_HEADER.Length)
 							{
-								var serHeader = new byte[9];
-								Buffer.BlockCopy(cdata, 0, serHeader, 0, 9);
+								var serHeader = new byte[BINARY_SER_HEADER.Length];
+								Buffer.BlockCopy(cdata, 0, serHeader, 0, BINARY_SER_HEADER.Length);
 								isSerialized = serHeader.UnSafeEquals(BINARY_SER_HEADER);
 							}
 							if (isSerialized)
@@ -610,15 +610,14 @@ namespace SharedLib.Dispatcher
 
 				case RequestsType.Authenticate:
 				{
-					var ah = AuthHandler;
-					if (ah != null)
+					var handler = AuthHandler;
+					if (handler != null)
 					{
 						try
 						{
 							var headers = cmd.ParamsArray[0] as System.Collections.IDictionary;
 
-							var result = new AuthResult(LoginResult.Error, null);
-							result = ah(headers, this);
+							var result = handler(headers, this);
 							
 							OnAuthenticated(result);
 
@@ -751,7 +750,7 @@ namespace SharedLib.Dispatcher
                         buffer = serializedLength== 0 ? new byte[BINARY_COMMAND_SIZE_WITH_HEADER] :
                             new byte[BINARY_COMMAND_SIZE_WITH_HEADER+serializedLength];
 
-						Buffer.BlockCopy(PROTO_HEADER, 0, buffer, 0, 4);
+						Buffer.BlockCopy(PROTO_HEADER, 0, buffer, 0, PROTO_HEADER.Length);
 						Buffer.BlockCopy(BitConverter.GetBytes(protocolVersion), 0, buffer, 4, 4);
                         Buffer.BlockCopy(BitConverter.GetBytes(serializedLength), 0, buffer, 8, 4);
 
@@ -1153,7 +1152,7 @@ namespace SharedLib.Dispatcher
 		/// </summary>
 		internal virtual int GetCommandId()
 		{
-			return Interlocked.Increment(ref command_id);
+			return Interlocked.Increment(ref commandId);
 		}
 
 		/// <summary>
@@ -1519,7 +1518,7 @@ namespace SharedLib.Dispatcher
 				throw new ArgumentNullException("cmd");
 			}
 
-			byte[] buffer = new byte[30];
+			byte[] buffer = new byte[BINARY_COMMAND_SIZE];
 
 			Buffer.BlockCopy(BitConverter.GetBytes(cmd.Id), 0, buffer, 0, 4);
 			Buffer.BlockCopy(BitConverter.GetBytes(cmd.SourceID), 0, buffer, 4, 4);
