@@ -160,8 +160,8 @@ namespace SharedLib.Commands
         {
             get
             {
-                object[] _params = Params as object[];
-                return _params == null ? new object[0] : _params;
+                object[] array = Params as object[];
+                return array == null ? new object[0] : array;
             }
         }
 

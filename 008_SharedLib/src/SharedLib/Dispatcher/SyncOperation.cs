@@ -13,7 +13,7 @@ namespace SharedLib.Dispatcher
 		private IMessageDispatcher dispatcher;
 		private ManualResetEventSlim updateResetEvent = new ManualResetEventSlim (false);
 		private ManualResetEventSlim startResetEvent = new ManualResetEventSlim (false);
-		private ManualResetEventSlim completeAutoResetEvent = new ManualResetEventSlim (false);
+		private ManualResetEventSlim completeResetEvent = new ManualResetEventSlim (false);
 		private ManualResetEventSlim abortResetEvent = new ManualResetEventSlim (false);
 		private ManualResetEventSlim releaseResetEvent = new ManualResetEventSlim (false);
 		private int timeout = 60000;
@@ -44,7 +44,7 @@ namespace SharedLib.Dispatcher
 
 		private ManualResetEventSlim CompleteResetEvent {
 			get {
-				return completeAutoResetEvent;
+				return completeResetEvent;
 			}
 		}
 
@@ -154,7 +154,7 @@ namespace SharedLib.Dispatcher
 		protected void OnOperationStateChange (IOperation sender, OperationState state, object parameters)
 		{
 			DataObject = parameters;
-			switch ((OperationState)state) {
+			switch (state) {
 			case OperationState.Begin: 
 				IsStarted = true;
 				StartResetEvent.Set ();
@@ -186,7 +186,7 @@ namespace SharedLib.Dispatcher
 			case OperationState.Failed:
 			case OperationState.Cancelled:
 			case OperationState.Timeout:
-				IsFailed = ((int)state == (int)OperationState.Failed || (int)state == (int)OperationState.InvalidParams);
+				IsFailed = (state == OperationState.Failed || state == OperationState.InvalidParams);
 				IsStarted = false;
 				SetAllHandles ();
 				break;
@@ -196,7 +196,7 @@ namespace SharedLib.Dispatcher
 		protected void OnCommandStateChange (IDispatcherCommand sender, CommandStates state, params object[] parameters)
 		{
 			DataObject = parameters;
-			switch ((CommandStates)state) {
+			switch (state) {
 			case CommandStates.Unauthorized:
 			case CommandStates.Unrecognized:
 			case CommandStates.RequestNotFound:
@@ -477,7 +477,7 @@ namespace SharedLib.Dispatcher
 
 		public void Validate ()
 		{
-			switch ((OperationState)Command.Operation.State) {
+			switch (Command.Operation.State) {
 				case OperationState.Failed: 
 					if (Data.Length > 0 && Data [0] is Exception) {
 						throw Data [0] as Exception;
@@ -492,8 +492,7 @@ namespace SharedLib.Dispatcher
 				case OperationState.NotAvailable:
 					throw new ConnectionLostException ("Connection to remote host was lost");
 			}
-			var state = Command.State;
-			switch ((CommandStates)state) {
+			switch (Command.State) {
 				case CommandStates.NotSupported: 
 					throw new OperationNotSupportedException ("Operation not supported");
 				case CommandStates.InvalidParams: 
