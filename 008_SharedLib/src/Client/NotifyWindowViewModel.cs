@@ -86,7 +86,7 @@ namespace Client
         public void HideAsync()
         {
             shown.Wait();
-            window.Dispatcher.BeginInvoke((Delegate)new Action(() => window.Close()));
+            window.Dispatcher.BeginInvoke(new Action(() => window.Close()));
         }
 
         private void OnClosed(object sender, EventArgs e)

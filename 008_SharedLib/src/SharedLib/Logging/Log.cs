@@ -51,7 +51,7 @@ namespace SharedLib.Logging
             {
 
                 Action<ILogMessage> add = new Action<ILogMessage>(AddLogMessage);
-                IAsyncResult result = add.BeginInvoke(message, AddMessageCallBack, add);
+                add.BeginInvoke(message, AddMessageCallBack, add);
             }
             else
                 throw new ArgumentNullException("Message", "Log Message cannot be null.");
@@ -62,7 +62,7 @@ namespace SharedLib.Logging
             AddLogMessage(message);
         }
 
-        public virtual void AddMessage(string message, string exeptionMessage, Exception exception, string stackTrace, LogCategories category, EventTypes logType, string host, IApplicationModule module)
+        public virtual void AddMessage(string message, string exceptionMessage, Exception exception, string stackTrace, LogCategories category, EventTypes logType, string host, IApplicationModule module)
         {
             LogMessage log = new LogMessage()
             {

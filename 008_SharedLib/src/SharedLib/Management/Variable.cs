@@ -75,9 +75,9 @@ namespace SharedLib.Management
             get { return Environment.ExpandEnvironmentVariables(Value); }
         }
 
-        public void Set(bool expnad)
+        public void Set(bool expand)
         {
-            if (expnad)
+            if (expand)
             {
                 Environment.SetEnvironmentVariable(Name, Environment.ExpandEnvironmentVariables(Value));
             }

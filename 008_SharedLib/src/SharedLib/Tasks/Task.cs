@@ -302,8 +302,7 @@ namespace SharedLib.Tasks
         public static IAsyncResult BeginExecute(ITask task, IMessageDispatcher dispatcher = null, AsyncCallback callBack=null)
         {
             Action<ITask, IMessageDispatcher> action = Execute;
-            IAsyncResult result = action.BeginInvoke(task, dispatcher, callBack, action);
-            return result;
+            return action.BeginInvoke(task, dispatcher, callBack, action);
         }
 
         public static void EndExecute(IAsyncResult result)

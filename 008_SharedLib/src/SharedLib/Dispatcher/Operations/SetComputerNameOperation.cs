@@ -21,11 +21,11 @@ namespace SharedLib.Dispatcher.Operations
 			try {
 				if(HasOpParametersCount(1))
 				{
-				string str = GetParameterAt<string> (1);
+				string hostName = GetParameterAt<string> (1);
 				RaiseStarted ();
 
 
-						if (!Kernel32.SetComputerNameEx (Defenitions.COMPUTER_NAME_FORMAT.ComputerNamePhysicalDnsHostname, str)) {
+						if (!Kernel32.SetComputerNameEx (Defenitions.COMPUTER_NAME_FORMAT.ComputerNamePhysicalDnsHostname, hostName)) {
 							throw new System.ComponentModel.Win32Exception (Marshal.GetLastWin32Error ());
 						}
 						RaiseCompleted ();
