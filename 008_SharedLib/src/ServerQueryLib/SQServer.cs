@@ -1429,8 +1429,7 @@ namespace ServerQueryLib
 
             byte[] QueryRequest = null;
             byte[] RecieveBuffer = new byte[65536 + 1];
-            ServerProtocol tempServerProtocol = this.Protocol;
-            switch (tempServerProtocol)
+            switch (this.Protocol)
             {
                 case ServerProtocol.GameSpy3:
                     QueryRequest = CreateRequest(ServerRequestType.Challenge);
@@ -1465,28 +1464,27 @@ namespace ServerQueryLib
                     //  Query succeeded a response from the server is waiting for your retrieval
                     byte[] Response = new byte[1];
                     string strFinal = null;
-                    int intCount = 0;
-                    bool booQueryTwo = true;
+                    int packetCount = 0;
+                    bool receiving = true;
                     Microsoft.VisualBasic.Collection objLastIds = new Microsoft.VisualBasic.Collection();
-                    while (booQueryTwo)
+                    while (receiving)
                     {
                         try
                         {
-                            EndPoint ObjTempRemoteEP = new IPEndPoint(IPAddress.Any, 0);
-                            int Count = QuerySocket.ReceiveFrom(RecieveBuffer, ref ObjTempRemoteEP);
+                            EndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
+                            int Count = QuerySocket.ReceiveFrom(RecieveBuffer, ref remoteEndPoint);
 
-                            intCount++;
+                            packetCount++;
 
                             //  Check if an longfinal query is being sent
-                            if ((ep.ToString() == ObjTempRemoteEP.ToString()))
+                            if ((ep.ToString() == remoteEndPoint.ToString()))
                             {
                                 //  Extend the buffer for multiple packet handling
                                 Array.Resize(ref Response, Response.GetUpperBound(0) + Count + 1);
                                 Array.Copy(RecieveBuffer, 0, Response, Response.GetUpperBound(0) - Count, Count);
 
                                 //  Analyze received bytes
-                                tempServerProtocol = this.Protocol;
-                                switch (tempServerProtocol)
+                                switch (this.Protocol)
                                 {
                                     case ServerProtocol.GameSpy:
                                         string strTemp = System.Text.Encoding.ASCII.GetString(RecieveBuffer, 0, Count);
@@ -1503,7 +1501,7 @@ namespace ServerQueryLib
                                             //  Return final response
                                             Response = System.Text.Encoding.Default.GetBytes(strFinal);
                                             System.Diagnostics.Trace.Write("Final Part Receieved");
-                                            booQueryTwo = false;
+                                            receiving = false;
                                         }
                                         break;
                                     case ServerProtocol.SourceEngine:
@@ -1515,7 +1513,7 @@ namespace ServerQueryLib
                                             Response = new byte[1];
                                         }
                                         else
-                                            booQueryTwo = false;
+                                            receiving = false;
 
                                         break;
                                     case ServerProtocol.GameSpy3:
@@ -1528,11 +1526,11 @@ namespace ServerQueryLib
                                             Response = new byte[1];
                                         }
                                         else
-                                            booQueryTwo = false;
+                                            receiving = false;
 
                                         break;
                                     default:
-                                        booQueryTwo = false;
+                                        receiving = false;
                                         break;
                                 }
                             }
@@ -1546,7 +1544,7 @@ namespace ServerQueryLib
 
                     //  Analyze server response
                     //  Nothing available
-                    if ((intCount == 0 | Response == null))
+                    if ((packetCount == 0 | Response == null))
                         return false;
 
                     try
