@@ -350,7 +350,6 @@ namespace SharedLib.Dispatcher
 						if (isBinary)
 						{
 							
-							var reserved = BitConverter.ToInt32(raw, 4);
 							cLength = BitConverter.ToInt32(raw, 8);
 							if (cLength > 0)
 							{
